@@ -1,0 +1,40 @@
+using System;
+using System.Text;
+using System.Runtime.InteropServices;
+
+namespace ValdeVo.PDFEngine {
+    /// <summary>
+    /// Static wrappers over the engine's text conversion exports. Each converter takes a target
+    /// buffer and a pointer to its size, so callers pass the buffer capacity in and read the size
+    /// back after the call.
+    /// </summary>
+    public class CEncoding {
+    /// <summary>
+    /// The explicit values 0, 1 and 2 are passed to the engine as plain integers, so they must stay
+    /// as they are.
+    /// </summary>
+    public enum PTB_ConvertEUTF16Endian{PTB_ConvertEHostEndian=0,PTB_ConvertELittleEndian=1,PTB_ConvertEBigEndian=2};
+
+	/// <summary>
+	/// Both UTF-16 sides use UInt16 code units. The endian argument sets their byte order, and host
+	/// endian follows the running machine.
+	/// </summary>
+	[DllImport("pdfEngine.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl, EntryPoint = "PTB_ConvertUTF8ToUTF16", ExactSpelling = true)] unsafe
+	private static extern CError.PTB_EError PTB_ConvertUTF8ToUTF16([MarshalAs(UnmanagedType.LPStr)]String strSource,
+			System.UInt16* bufTarget, System.UInt64* bufSize, PTB_ConvertEUTF16Endian utf16Endian);
+
+	[DllImport("pdfEngine.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl, EntryPoint = "PTB_ConvertUTF16ToUTF8", ExactSpelling = true)] unsafe
+	private static extern CError.PTB_EError PTB_ConvertUTF16ToUTF8(System.UInt16* strSource, 
+		      [MarshalAs(UnmanagedType.LPStr)]StringBuilder bufTarget, System.UInt64* bufSize, PTB_ConvertEUTF16Endian utf16Endian);
+
+	/// <summary>
+	/// The source string is marshalled as a narrow LPStr, and the result is written into the
+	/// StringBuilder.
+	/// </summary>
+	[DllImport("pdfEngine.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl, EntryPoint = "PTB_ConvertSysToUTF8", ExactSpelling = true)] unsafe
+	private static extern CError.PTB_EError PTB_ConvertSysToUTF8([MarshalAs(UnmanagedType.LPStr)]String strSource, [MarshalAs(UnmanagedType.LPStr)]StringBuilder bufTarget, System.UInt64* bufSize);
+
+	[DllImport("pdfEngine.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl, EntryPoint = "PTB_ConvertUTF8ToSys", ExactSpelling = true)] unsafe
+	private static extern CError.PTB_EError PTB_ConvertUTF8ToSys([MarshalAs(UnmanagedType.LPStr)]String strSource, [MarshalAs(UnmanagedType.LPStr)]StringBuilder bufTarget, System.UInt64* bufSize);
+    }
+}
