@@ -148,5 +148,19 @@ namespace ValdeVo.PDFEngine
         /// </summary>
         [DllImport("pdfEngine.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
         static extern unsafe PTB_EError PTB_GetErrorMessage2(PTB_EError eerr, UInt64* idStr, UInt64* idLastErr);
+
+        /// <summary>
+        /// Fills idStr with the message for the code and idLastErr with the detail of the last
+        /// failing call, both as new string ids.
+        /// </summary>
+        public static unsafe PTB_EError PTB_GetErrorMessage2(PTB_EError eerr, TStringID idStr, TStringID idLastErr)
+        {
+            UInt64 str = 0;
+            UInt64 lastErr = 0;
+            PTB_EError err = PTB_GetErrorMessage2(eerr, &str, &lastErr);
+            idStr.id = str;
+            idLastErr.id = lastErr;
+            return err;
+        }
     }
 }

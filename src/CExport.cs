@@ -565,6 +565,43 @@ namespace ValdeVo.PDFEngine
 			CProgress.PTB_CommonCB cbProgress,
 			IntPtr cbProgressUserData);
 
+        /// <summary>
+        /// Routes to the native PTB_SaveAsPDF4 entry point and hands back whether a font was
+        /// substituted.
+        /// </summary>
+        unsafe public static CError.PTB_EError PTB_SaveAsPDF(
+            string src,
+            UInt32 firstPage,
+            UInt32 lastPage,
+            UInt32 flags,
+            string pdfsetting,
+            string password,
+            string dest,
+            ref Boolean fontsubstitution,
+            CProgress.PTB_CommonCB_Net cbProgress,
+            IntPtr cbProgressUserData)
+        {
+            _progressCommonCB = cbProgress;
+            CProgress.PTB_CommonCB cbProgressTmp = null;
+            if (cbProgress != null)
+                cbProgressTmp = new CProgress.PTB_CommonCB(CProgress.PTB_CommonCB_Wrapper);
+
+            bool fontsubstitutionTmp = fontsubstitution;
+            CError.PTB_EError err = PTB_SaveAsPDF4(
+                   Module1.ej(src),
+                   firstPage,
+                   lastPage,
+                   flags,
+                   Module1.ej(pdfsetting),
+                   password,
+                   Module1.ej(dest),
+                   &fontsubstitutionTmp,
+                   cbProgressTmp,
+                   cbProgressUserData);
+            fontsubstitution = fontsubstitutionTmp;
+            return err;
+		}
+
         static PTB_ExportPDFFontCB_Net _exportPDFFontCB;
 		/// <summary>
 		/// Routes to the native PTB_SaveAsPDF7 entry point, which also takes prologue, epilogue and

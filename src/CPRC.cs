@@ -14,6 +14,16 @@ namespace ValdeVo.PDFEngine {
 	private static extern CError.PTB_EError PTB_PRCEngineDispose(System.UInt64 idEng);
 
     /// <summary>
+    /// Fills idEngine with the id of a new PRC engine.
+    /// </summary>
+    public static unsafe CError.PTB_EError PTB_PRCEngineCreate(TEngineID idEngine) {
+        System.UInt64 id = 0;
+        CError.PTB_EError err = PTB_PRCEngineCreate(&id);
+        idEngine.id = id;
+        return err;
+    }
+
+    /// <summary>
     /// Unwraps the TEngineID to the raw 64-bit ID that the engine expects.
     /// </summary>
     public static CError.PTB_EError PTB_PRCEngineDispose(TEngineID idEngine) {

@@ -300,6 +300,44 @@ namespace ValdeVo.PDFEngine
         [MethodImpl(MethodImplOptions.ForwardRef)]
         private extern unsafe static CError.PTB_EError PTB_Preflight6(byte* doc, UInt64 idEng, UInt64 idProf, PTB_PRCDynParamCB cbDynParam, IntPtr cbDynParamUserData, PTB_FixupCB cbFixup, IntPtr cbFixupUserData, PTB_HitCB cbHit, IntPtr cbHitUserData, PTB_PreflightCB cbProgress, IntPtr cbProgressUserData, PTB_SaveCB cbSave, IntPtr cbSaveUserData, UInt32 flags, UInt32 hitspaerpage, UInt32 hitsperdoc, UInt32 firstPage, UInt32 lastPage, UInt64* idResult, IntPtr reserved);
         /// <summary>
+        /// The fullest overload, which the others call. It imports the profile into a new PRC engine,
+        /// runs PTB_Preflight6 with it and disposes the engine; an error on the way is returned as
+        /// it came.
+        /// </summary>
+        public static unsafe CError.PTB_EError PTB_Preflight(string doc, string profilePath, PTB_PRCDynParamCB_Net cbDynParam, IntPtr cbDynParamUserData, PTB_FixupCB_Net cbFixup, IntPtr cbFixupUserData, PTB_HitCB_Net cbHit, IntPtr cbHitUserData, PTB_PreflightCB_Net cbProgress, IntPtr cbProgressUserData, PTB_SaveCB_Net cbSave, IntPtr cbSaveUserData, [MarshalAs(UnmanagedType.U1)] bool ignoreHash, UInt32 flags, UInt32 hitsperpage, UInt32 hitsperdoc, UInt32 firstPage, UInt32 lastPage, TResultID idResult, IntPtr reserved)
+        {
+            UInt64 idEng = 0;
+            UInt64 idProf = 0;
+            CError.PTB_EError err = PTB_ImportProfile(profilePath, ignoreHash, false, &idEng, &idProf);
+            if (err == CError.PTB_EError.PTB_eerrNone)
+            {
+                _dynParamCB = cbDynParam;
+                PTB_PRCDynParamCB cbD = null;
+                if (cbDynParam != null) { cbD = PTB_PRCDynParamCB_Wrapper; }
+                _fixupCB = cbFixup;
+                PTB_FixupCB cbF = null;
+                if (cbFixup != null) { cbF = PTB_FixupCB_Wrapper; }
+                _hitCB = cbHit;
+                PTB_HitCB cbH = null;
+                if (cbHit != null) { cbH = PTB_HitCB_Wrapper; }
+                _progressPreflightCB = cbProgress;
+                PTB_PreflightCB cbP = null;
+                if (cbProgress != null) { cbP = PTB_PreflightCB_Wrapper; }
+                _saveCB = cbSave;
+                PTB_SaveCB cbS = null;
+                if (cbSave != null) { cbS = PTB_SaveCB_Wrapper; }
+
+                UInt64 idRes = 0;
+                err = PTB_Preflight6(Module1.ej(doc), idEng, idProf, cbD, cbDynParamUserData, cbF, cbFixupUserData, cbH, cbHitUserData, cbP, cbProgressUserData, cbS, cbSaveUserData, flags, hitsperpage, hitsperdoc, firstPage, lastPage, &idRes, reserved);
+                idResult.id = idRes;
+            }
+            if (idEng != 0)
+            {
+                PTB_PRCEngineDispose(idEng);
+            }
+            return err;
+        }
+        /// <summary>
         /// This overload takes a ready-made flags value. Both hit limits (per page and per
         /// document) are uint.MaxValue, so neither is capped.
         /// </summary>
@@ -352,6 +390,44 @@ namespace ValdeVo.PDFEngine
                CharSet = CharSet.Unicode, ExactSpelling = true)]
         [MethodImpl(MethodImplOptions.ForwardRef)]
         private unsafe extern static CError.PTB_EError PTB_ConvertPDFA8(byte* doc, PTB_EPDFAVersion version, PTB_FixupCB cbFixup, IntPtr cbFixupUserData, PTB_HitCB cbHit, IntPtr cbHitUserData, PTB_PreflightCB cbProgress, IntPtr cbProgressUserData, PTB_SaveCB cbSave, IntPtr cbSaveUserData, UInt32 flags, byte* fontfolder, byte* fontcachefolder, byte* fontsubstitutionfile, byte* outputintentfile, byte* defaultprofile_gray, byte* defaultprofile_rgb, byte* defaultprofile_cmyk, byte* bookmarkfile, byte* xmpfile, UInt32 forceconv_resolution, [MarshalAs(UnmanagedType.U1)] bool topdf_print, UInt32 topdf_firstPage, UInt32 topdf_lastPage, UInt64 idEng, UInt64 idProf, UInt64* idResult, IntPtr reserved);
+        /// <summary>
+        /// The fullest overload, which the others call. A custom profile is imported into a PRC
+        /// engine as PTB_Preflight does; without one the engine and profile ids are 0.
+        /// </summary>
+        public static unsafe CError.PTB_EError PTB_ConvertPDFA(string doc, PTB_EPDFAVersion version, PTB_FixupCB_Net cbFixup, IntPtr cbFixupUserData, PTB_HitCB_Net cbHit, IntPtr cbHitUserData, PTB_PreflightCB_Net cbProgress, IntPtr cbProgressUserData, PTB_SaveCB_Net cbSave, IntPtr cbSaveUserData, UInt32 flags, string fontfolder, string fontcachefolder, string fontsubstitutionfile, string outputintentfile, string defaultprofile_gray, string defaultprofile_rgb, string defaultprofile_cmyk, string bookmarkfile, string xmpfile, UInt32 forceconv_resolution, [MarshalAs(UnmanagedType.U1)] bool topdf_print, UInt32 topdf_firstPage, UInt32 topdf_lastPage, string customProfilePath, TResultID idResult, IntPtr reserved)
+        {
+            UInt64 idEng = 0;
+            UInt64 idProf = 0;
+            CError.PTB_EError err = CError.PTB_EError.PTB_eerrNone;
+            if (customProfilePath != null)
+            {
+                err = PTB_ImportProfile(customProfilePath, false, false, &idEng, &idProf);
+            }
+            if (err == CError.PTB_EError.PTB_eerrNone)
+            {
+                _fixupCB = cbFixup;
+                PTB_FixupCB cbF = null;
+                if (cbFixup != null) { cbF = PTB_FixupCB_Wrapper; }
+                _hitCB = cbHit;
+                PTB_HitCB cbH = null;
+                if (cbHit != null) { cbH = PTB_HitCB_Wrapper; }
+                _progressPreflightCB = cbProgress;
+                PTB_PreflightCB cbP = null;
+                if (cbProgress != null) { cbP = PTB_PreflightCB_Wrapper; }
+                _saveCB = cbSave;
+                PTB_SaveCB cbS = null;
+                if (cbSave != null) { cbS = PTB_SaveCB_Wrapper; }
+
+                UInt64 idRes = 0;
+                err = PTB_ConvertPDFA8(Module1.ej(doc), version, cbF, cbFixupUserData, cbH, cbHitUserData, cbP, cbProgressUserData, cbS, cbSaveUserData, flags, Module1.ej(fontfolder), Module1.ej(fontcachefolder), Module1.ej(fontsubstitutionfile), Module1.ej(outputintentfile), Module1.ej(defaultprofile_gray), Module1.ej(defaultprofile_rgb), Module1.ej(defaultprofile_cmyk), Module1.ej(bookmarkfile), Module1.ej(xmpfile), forceconv_resolution, topdf_print, topdf_firstPage, topdf_lastPage, idEng, idProf, &idRes, reserved);
+                idResult.id = idRes;
+            }
+            if (idEng != 0)
+            {
+                PTB_PRCEngineDispose(idEng);
+            }
+            return err;
+        }
         /// <summary>
         /// This overload fixes forceconv_resolution at 100 and forwards everything else unchanged.
         /// </summary>
@@ -583,6 +659,83 @@ namespace ValdeVo.PDFEngine
                 returnValue = _saveCB(idRes, reason, reasonPDFX, versionPDFX, reasonPDFA, versionPDFA, idPath, userData);
             }
             return Module1.ej(returnValue);
+        }
+
+        /// <summary>
+        /// Creates a PRC engine, imports the profile file and finds the id of its profile, or of its
+        /// meta profile. The engine id is handed back on failure too, so the caller disposes it.
+        /// </summary>
+        private static unsafe CError.PTB_EError PTB_ImportProfile(string profilePath, bool ignoreHash, bool meta, UInt64* idEng, UInt64* idProf)
+        {
+            CError.PTB_EError err = PTB_PRCEngineCreate(idEng);
+            if (err == CError.PTB_EError.PTB_eerrNone)
+            {
+                err = PTB_PRCEngineImportPackageFromFile2(*idEng, Module1.ej(profilePath), ignoreHash, null, IntPtr.Zero);
+            }
+            if (err != CError.PTB_EError.PTB_eerrNone)
+            {
+                return err;
+            }
+            // The enumeration callbacks write each id they are given into the handle's target.
+            GCHandle gch = GCHandle.Alloc((UInt64)0);
+            if (meta)
+            {
+                err = PTB_PRCEnumMetaProfiles(*idEng, PTB_PRCEnumMPrfCallback_Net, (IntPtr)gch);
+            }
+            else
+            {
+                err = PTB_PRCEnumProfiles(*idEng, PTB_PRCEnumProfCallback_Net, (IntPtr)gch);
+            }
+            *idProf = (UInt64)gch.Target;
+            gch.Free();
+            return err;
+        }
+
+        /// <summary>
+        /// The text of a string id that the engine handed out, which is released on the way; null
+        /// for an id of 0.
+        /// </summary>
+        private static string PTB_StringText(UInt64 idStr)
+        {
+            string str = null;
+            TStringID id = new TStringID(idStr);
+            TSizeType size = new TSizeType();
+            if (idStr != 0 && CStrings.PTB_StringLength(id, size) == CError.PTB_EError.PTB_eerrNone)
+            {
+                CStrings.PTB_StringGetAndRelease(id, out str, size);
+            }
+            return str;
+        }
+
+        /// <summary>
+        /// Hands the stored callback the fixup's name and the reason as a TStringID.
+        /// </summary>
+        private static unsafe void PTB_FixupCB_Wrapper(UInt64 idEng, UInt64 idFxup, PTB_EFixupState state, UInt64 idReason, IntPtr userData)
+        {
+            if (_fixupCB != null)
+            {
+                UInt32 intData = 0;
+                UInt64 idName = 0;
+                PTB_PRCGetFixupData(idEng, idFxup, PTB_PRCEDataType.PTB_PRCEdtName, &intData, &idName);
+                _fixupCB(PTB_StringText(idName), state, new TStringID(idReason), userData);
+            }
+        }
+
+        /// <summary>
+        /// Hands the stored callback the result, the rule's name, the hit, the severity and the page;
+        /// with no callback the engine is told to continue.
+        /// </summary>
+        private static unsafe PTB_EHitCBResult PTB_HitCB_Wrapper(UInt64 idEng, UInt64 idProf, UInt64 idRule, UInt64 idResult, UInt64 idHit, PTB_PRCERuleCheckSeverity ruleSev, UInt32 pageNum, IntPtr userData)
+        {
+            PTB_EHitCBResult result = PTB_EHitCBResult.PTB_ehcbrContinue;
+            if (_hitCB != null)
+            {
+                UInt32 intData = 0;
+                UInt64 idName = 0;
+                PTB_PRCGetRuleData(idEng, idRule, PTB_PRCEDataType.PTB_PRCEdtName, &intData, &idName);
+                result = _hitCB(new TResultID(idResult), PTB_StringText(idName), new THitID(idHit), ruleSev, pageNum, userData);
+            }
+            return result;
         }
 
         private static PTB_FixupCB_Net _fixupCB = null;

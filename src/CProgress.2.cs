@@ -7,7 +7,7 @@ using System.Runtime.InteropServices;
 
 namespace ValdeVo.PDFEngine
 {
-    public class CProgress
+    public partial class CProgress
     {
         internal CProgress() { }
 
@@ -20,28 +20,6 @@ namespace ValdeVo.PDFEngine
             PTB_eCommonCBStatusRestart,
             PTB_eCommonCBStatusOK,
             PTB_eCommonCBStatusAbort
-        }
-
-        /// <summary>
-        /// msg arrives as an untyped native pointer and is converted to a managed string only in
-        /// the wrapper.
-        /// </summary>
-        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        internal unsafe delegate PTB_ECommonCBStatus PTB_CommonCB(float progress, void* msg, IntPtr userData);
-
-        public delegate PTB_ECommonCBStatus PTB_CommonCB_Net(float progress, string msg, IntPtr userData);
-        internal static PTB_CommonCB_Net _progressCommonCB;
-		internal unsafe static PTB_ECommonCBStatus PTB_CommonCB_Wrapper(float progress, void* msg, IntPtr userData)
-        {
-            // With no managed callback registered the wrapper returns OK, so the native engine
-            // continues rather than aborting.
-            if (_progressCommonCB != null)
-            {
-                string msgConv = Module1.jD((sbyte*)msg);
-                return _progressCommonCB(progress, msgConv, userData);
-            }
-            else
-                return PTB_ECommonCBStatus.PTB_eCommonCBStatusOK;
         }
 	}
 }

@@ -8,7 +8,7 @@ namespace ValdeVo.PDFEngine
     /// Relays native progress callbacks to managed handlers. The handlers are held in static
     /// fields, so one handler of each kind serves every operation in the process.
     /// </summary>
-    public class CProgress
+    public partial class CProgress
     {
         protected static PTB_PreflightCB_Net _progressPreflightCB;
 

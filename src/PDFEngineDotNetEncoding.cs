@@ -36,5 +36,42 @@ namespace ValdeVo.PDFEngine {
 
 	[DllImport("pdfEngine.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl, EntryPoint = "PTB_ConvertUTF8ToSys", ExactSpelling = true)] unsafe
 	private static extern CError.PTB_EError PTB_ConvertUTF8ToSys([MarshalAs(UnmanagedType.LPStr)]String strSource, [MarshalAs(UnmanagedType.LPStr)]StringBuilder bufTarget, System.UInt64* bufSize);
+
+	/// <summary>
+	/// bufSize holds the target's capacity in code units; it gets the count written, or the count
+	/// needed when the target is too small.
+	/// </summary>
+	public static unsafe CError.PTB_EError PTB_ConvertUTF8ToUTF16(String strSource, TStringUTF16 bufTarget, TSizeType bufSize, PTB_ConvertEUTF16Endian utf16Endian) {
+		System.UInt64 size = bufSize.size;
+		CError.PTB_EError err;
+		fixed (System.UInt16* target = bufTarget.str) { err = PTB_ConvertUTF8ToUTF16(strSource, target, &size, utf16Endian); }
+		bufSize.size = size;
+		return err;
+	}
+
+	/// <summary>
+	/// bufSize holds the target's capacity in bytes and gets the count written or needed.
+	/// </summary>
+	public static unsafe CError.PTB_EError PTB_ConvertUTF16ToUTF8(TStringUTF16 strSource, StringBuilder bufTarget, TSizeType bufSize, PTB_ConvertEUTF16Endian utf16Endian) {
+		System.UInt64 size = bufSize.size;
+		CError.PTB_EError err;
+		fixed (System.UInt16* source = strSource.str) { err = PTB_ConvertUTF16ToUTF8(source, bufTarget, &size, utf16Endian); }
+		bufSize.size = size;
+		return err;
+	}
+
+	public static unsafe CError.PTB_EError PTB_ConvertSysToUTF8(String strSource, StringBuilder bufTarget, TSizeType bufSize) {
+		System.UInt64 size = bufSize.size;
+		CError.PTB_EError err = PTB_ConvertSysToUTF8(strSource, bufTarget, &size);
+		bufSize.size = size;
+		return err;
+	}
+
+	public static unsafe CError.PTB_EError PTB_ConvertUTF8ToSys(String strSource, StringBuilder bufTarget, TSizeType bufSize) {
+		System.UInt64 size = bufSize.size;
+		CError.PTB_EError err = PTB_ConvertUTF8ToSys(strSource, bufTarget, &size);
+		bufSize.size = size;
+		return err;
+	}
     }
 }

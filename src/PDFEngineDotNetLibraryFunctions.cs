@@ -119,6 +119,23 @@ namespace ValdeVo.PDFEngine {
         return PTB_LibInit2(keycode, keycodeAdOn, Module1.ej(pathtolib), lang);
     }
 
+    /// <summary>
+    /// Fills version with the engine's numbers; x64 and threadSafe come from the Int32 flags.
+    /// </summary>
+    public static unsafe CError.PTB_EError PTB_LibAPIGetVersion2(TVersion version)
+    {
+        System.UInt16 pdfEngineVersion = 0, apiVersion = 0, apiIteration = 0, buildNumber = 0;
+        System.Int32 x64 = 0, threadSafe = 0;
+        CError.PTB_EError err = PTB_LibAPIGetVersion2(&pdfEngineVersion, &apiVersion, &apiIteration, &buildNumber, &x64, &threadSafe);
+        version.pdfEngineVersion = pdfEngineVersion;
+        version.apiVersion = apiVersion;
+        version.apiIteration = apiIteration;
+        version.buildNumber = buildNumber;
+        version.x64 = x64 != 0;
+        version.threadSafe = threadSafe != 0;
+        return err;
+    }
+
     public static CError.PTB_EError PTB_LanguageEnum(
         PTB_LanguageCB_Net cbLang, System.IntPtr userData) {
         // Stored before enumeration starts so the wrapper can reach it during the call.
