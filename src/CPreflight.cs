@@ -265,6 +265,39 @@ namespace ValdeVo.PDFEngine
         [MethodImpl(MethodImplOptions.ForwardRef)]
         private extern unsafe static CError.PTB_EError PTB_CheckPDFA(byte* doc, PTB_EPDFAVersion version, PTB_HitCB cbHit, IntPtr cbHitUserData, PTB_PreflightCB cbProgress, IntPtr cbProgressUserData, UInt64 idEng, UInt64 idProf, UInt64* idResult, IntPtr reserved);
 
+        /// <summary>
+        /// Checks the document against the PDF/A version; a custom profile, when given, is imported
+        /// into a PRC engine as PTB_Preflight does and its rules run too.
+        /// </summary>
+        public static unsafe CError.PTB_EError PTB_CheckPDFA(string doc, PTB_EPDFAVersion version, PTB_HitCB_Net cbHit, IntPtr cbHitUserData, PTB_PreflightCB_Net cbProgress, IntPtr cbProgressUserData, string customProfilePath, TResultID idResult, IntPtr reserved)
+        {
+            UInt64 idEng = 0;
+            UInt64 idProf = 0;
+            CError.PTB_EError err = CError.PTB_EError.PTB_eerrNone;
+            if (customProfilePath != null)
+            {
+                err = PTB_ImportProfile(customProfilePath, false, false, &idEng, &idProf);
+            }
+            if (err == CError.PTB_EError.PTB_eerrNone)
+            {
+                _hitCB = cbHit;
+                PTB_HitCB cbH = null;
+                if (cbHit != null) { cbH = PTB_HitCB_Wrapper; }
+                _progressPreflightCB = cbProgress;
+                PTB_PreflightCB cbP = null;
+                if (cbProgress != null) { cbP = PTB_PreflightCB_Wrapper; }
+
+                UInt64 idRes = 0;
+                err = PTB_CheckPDFA(Module1.ej(doc), version, cbH, cbHitUserData, cbP, cbProgressUserData, idEng, idProf, &idRes, reserved);
+                idResult.id = idRes;
+            }
+            if (idEng != 0)
+            {
+                PTB_PRCEngineDispose(idEng);
+            }
+            return err;
+        }
+
         [DllImport("pdfEngine.dll", EntryPoint = "PTB_Report", CallingConvention = CallingConvention.Cdecl,
                CharSet = CharSet.Unicode, ExactSpelling = true)]
         [MethodImpl(MethodImplOptions.ForwardRef)]
@@ -385,6 +418,47 @@ namespace ValdeVo.PDFEngine
                 CharSet = CharSet.Unicode, ExactSpelling = true)]
         [MethodImpl(MethodImplOptions.ForwardRef)]
         private unsafe extern static CError.PTB_EError PTB_PreflightMetaProfile(byte* doc, UInt64 idEng, UInt64 idProf, PTB_PRCDynParamCB cbDynParam, IntPtr cbDynParamUserData, PTB_SequenceCB cbSequence, IntPtr cbSequenceUserData, PTB_FixupCB cbFixup, IntPtr cbFixupUserData, PTB_HitCB cbHit, IntPtr cbHitUserData, PTB_PreflightCB cbProgress, IntPtr cbProgressUserData, PTB_SequenceSaveCB cbSequenceSave, IntPtr cbSequenceSaveUserData, UInt32 flags, UInt32 firstPage, UInt32 lastPage, UInt64* idResult, IntPtr reserved);
+
+        /// <summary>
+        /// Runs the meta profile of the profile file step by step, as PTB_Preflight runs a profile;
+        /// the sequence callbacks report each step and ask where a changed document goes.
+        /// </summary>
+        public static unsafe CError.PTB_EError PTB_PreflightMetaProfile(string doc, string profilePath, PTB_PRCDynParamCB_Net cbDynParam, IntPtr cbDynParamUserData, PTB_SequenceCB_Net cbSequence, IntPtr cbSequenceUserData, PTB_FixupCB_Net cbFixup, IntPtr cbFixupUserData, PTB_HitCB_Net cbHit, IntPtr cbHitUserData, PTB_PreflightCB_Net cbProgress, IntPtr cbProgressUserData, PTB_SequenceSaveCB_Net cbSequenceSave, IntPtr cbSequenceSaveUserData, [MarshalAs(UnmanagedType.U1)] bool ignoreHash, UInt32 flags, UInt32 firstPage, UInt32 lastPage, TResultID idResult, IntPtr reserved)
+        {
+            UInt64 idEng = 0;
+            UInt64 idMPrf = 0;
+            CError.PTB_EError err = PTB_ImportProfile(profilePath, ignoreHash, true, &idEng, &idMPrf);
+            if (err == CError.PTB_EError.PTB_eerrNone)
+            {
+                _dynParamCB = cbDynParam;
+                PTB_PRCDynParamCB cbD = null;
+                if (cbDynParam != null) { cbD = PTB_PRCDynParamCB_Wrapper; }
+                _sequenceCB = cbSequence;
+                PTB_SequenceCB cbQ = null;
+                if (cbSequence != null) { cbQ = PTB_SequenceCB_Wrapper; }
+                _fixupCB = cbFixup;
+                PTB_FixupCB cbF = null;
+                if (cbFixup != null) { cbF = PTB_FixupCB_Wrapper; }
+                _hitCB = cbHit;
+                PTB_HitCB cbH = null;
+                if (cbHit != null) { cbH = PTB_HitCB_Wrapper; }
+                _progressPreflightCB = cbProgress;
+                PTB_PreflightCB cbP = null;
+                if (cbProgress != null) { cbP = PTB_PreflightCB_Wrapper; }
+                _sequenceSaveCB = cbSequenceSave;
+                PTB_SequenceSaveCB cbS = null;
+                if (cbSequenceSave != null) { cbS = PTB_SequenceSaveCB_Wrapper; }
+
+                UInt64 idRes = 0;
+                err = PTB_PreflightMetaProfile(Module1.ej(doc), idEng, idMPrf, cbD, cbDynParamUserData, cbQ, cbSequenceUserData, cbF, cbFixupUserData, cbH, cbHitUserData, cbP, cbProgressUserData, cbS, cbSequenceSaveUserData, flags, firstPage, lastPage, &idRes, reserved);
+                idResult.id = idRes;
+            }
+            if (idEng != 0)
+            {
+                PTB_PRCEngineDispose(idEng);
+            }
+            return err;
+        }
 
         [DllImport("pdfEngine.dll", EntryPoint = "PTB_ConvertPDFA8", CallingConvention = CallingConvention.Cdecl,
                CharSet = CharSet.Unicode, ExactSpelling = true)]
@@ -612,6 +686,17 @@ namespace ValdeVo.PDFEngine
             return PTB_PreflightRelease(idResult.id, reserved);
         }
 
+        /// <summary>
+        /// Gives the parameter's key, default value or name as a new string id.
+        /// </summary>
+        public static unsafe CError.PTB_EError PTB_PRCGetDynParamData(TDynParamID idParam, PTB_PRCEDataType edt, TStringID idStr)
+        {
+            UInt64 id = 0;
+            CError.PTB_EError err = PTB_PRCGetDynParamData(idParam.id, edt, &id);
+            idStr.id = id;
+            return err;
+        }
+
         public static unsafe CError.PTB_EError PTB_PRCSetDynParamValueString(TDynParamID idParam, string strValue)
         {
             return PTB_PRCSetDynParamValueString(idParam.id, Module1.ej(strValue));
@@ -736,6 +821,27 @@ namespace ValdeVo.PDFEngine
                 result = _hitCB(new TResultID(idResult), PTB_StringText(idName), new THitID(idHit), ruleSev, pageNum, userData);
             }
             return result;
+        }
+
+        /// <summary>
+        /// Hands the stored callback the names of profile, rule, fixup and action (null for an id of
+        /// 0) and the state.
+        /// </summary>
+        private static unsafe void PTB_SequenceCB_Wrapper(UInt64 idEng, UInt64 idProf, UInt64 idRule, UInt64 idFxup, UInt64 idActn, PTB_ESequenceState state, IntPtr userData)
+        {
+            if (_sequenceCB != null)
+            {
+                UInt32 intData = 0;
+                UInt64 idProfName = 0;
+                UInt64 idRuleName = 0;
+                UInt64 idFxupName = 0;
+                UInt64 idActnName = 0;
+                if (idProf != 0) { PTB_PRCGetProfileData(idEng, idProf, PTB_PRCEDataType.PTB_PRCEdtName, &intData, &idProfName); }
+                if (idRule != 0) { PTB_PRCGetRuleData(idEng, idRule, PTB_PRCEDataType.PTB_PRCEdtName, &intData, &idRuleName); }
+                if (idFxup != 0) { PTB_PRCGetFixupData(idEng, idFxup, PTB_PRCEDataType.PTB_PRCEdtName, &intData, &idFxupName); }
+                if (idActn != 0) { PTB_PRCGetActionData(idEng, idActn, PTB_PRCEDataType.PTB_PRCEdtName, &intData, &idActnName); }
+                _sequenceCB(PTB_StringText(idProfName), PTB_StringText(idRuleName), PTB_StringText(idFxupName), PTB_StringText(idActnName), state, userData);
+            }
         }
 
         private static PTB_FixupCB_Net _fixupCB = null;

@@ -15,7 +15,7 @@ enum : int32_t {
     ePreflightInvalidID = 18433, ePreflightNoPDF = 18434, ePreflightCertificate = 18447,
     ePRCRepositoryDefect = 21003, ePRCInvalidEngineID = 21512, ePRCInvalidDataType = 22032,
     ePRCInvalidRuleID = 22152, ePRCInvalidFxupID = 22280, ePRCInvalidProfID = 22472,
-    ePRCInvalidActnID = 22474, ePRCInvalidDynParamID = 22540
+    ePRCInvalidActnID = 22474, ePRCInvalidMPrfID = 22475, ePRCInvalidDynParamID = 22540
 };
 
 // The common progress callback; a false answer cancels.

@@ -152,7 +152,7 @@ API E PTB_PRCEngineProfileEnumDynParams(uint64_t, uint64_t idProf, DynParamCB cb
 }
 
 API E PTB_PRCEngineMetaProfileEnumDynParams(uint64_t idEng, uint64_t idMPrf, DynParamCB cb, void* userData) {
-    if (!g_metas.count(idMPrf)) return fail(ePRCInvalidProfID, std::to_string(idMPrf));
+    if (!g_metas.count(idMPrf)) return fail(ePRCInvalidMPrfID, std::to_string(idMPrf));
     for (uint64_t prof : metaProfiles(idEng, idMPrf)) PTB_PRCEngineProfileEnumDynParams(idEng, prof, cb, userData);
     return eNone;
 }
@@ -366,7 +366,7 @@ API E PTB_PreflightMetaProfile(const char* doc, uint64_t idEng, uint64_t idMPrf,
                                void* sequenceSaveData, uint32_t flags, uint32_t firstPage, uint32_t lastPage, uint64_t* idResult,
                                void*) {
     if (!g_engines.count(idEng)) return fail(ePRCInvalidEngineID, std::to_string(idEng));
-    if (!g_metas.count(idMPrf)) return fail(ePRCInvalidProfID, std::to_string(idMPrf));
+    if (!g_metas.count(idMPrf)) return fail(ePRCInvalidMPrfID, std::to_string(idMPrf));
     Pdf pdf;
     E e = loadPdf(str(doc), pdf);
     if (e != eNone) return e;
