@@ -187,5 +187,18 @@ namespace ValdeVo.PDFEngine
 
         [DllImport("pdfEngine.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
         static extern unsafe CError.PTB_EError PTB_MergePDF([MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.LPWStr)] string[] srcFilesFolders, UInt32 srcFilesFoldersCount, [MarshalAs(UnmanagedType.LPWStr)] string dest, PTB_CommonCB cbProgress, IntPtr cbProgressUserData);
+        /// <summary>
+        /// Joins the files, and the PDF files of each folder, into dest; the count is taken from the
+        /// array's length.
+        /// </summary>
+        public static CError.PTB_EError PTB_MergePDF(string[] srcFilesFolders, string dest, PTB_CommonCB_Net cbProgress, IntPtr cbProgressUserData)
+        {
+            _progressCommonCB = cbProgress;
+
+            PTB_CommonCB cb = null;
+            if (cbProgress != null) { cb = new PTB_CommonCB(PTB_CommonCB_Wrapper); }
+
+            return PTB_MergePDF(srcFilesFolders, (UInt32)srcFilesFolders.Length, dest, cb, cbProgressUserData);
+        }
     }
 }

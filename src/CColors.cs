@@ -46,6 +46,25 @@ namespace ValdeVo.PDFEngine
             PTB_CommonCB cbProgress,
             IntPtr cbProgressUserData);
 
+        /// <summary>
+        /// Converts the colours of srcFile by the configuration files into dstFile; the count is
+        /// taken from the array's length.
+        /// </summary>
+        public static CError.PTB_EError PTB_ConvertColors(
+            String[] cfgFiles,
+            String srcFile,
+            String dstFile,
+            PTB_CommonCB_Net cbProgress,
+            IntPtr cbProgressUserData)
+        {
+            _progressCommonCB = cbProgress;
+
+            PTB_CommonCB cb = null;
+            if (cbProgress != null) { cb = new PTB_CommonCB(PTB_CommonCB_Wrapper); }
+
+            return PTB_ConvertColors(cfgFiles, (UInt32)cfgFiles.Length, srcFile, dstFile, cb, cbProgressUserData);
+        }
+
         [DllImport("pdfEngine.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
         static extern unsafe CError.PTB_EError PTB_ExtractICCProfile(
             [MarshalAs(UnmanagedType.LPWStr)] String src,
