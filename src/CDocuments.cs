@@ -571,8 +571,8 @@ namespace ValdeVo.PDFEngine
         #region PTB_CreateCollection
 
         /// <summary>
-        /// No managed overload is shown; a caller must pin srcFiles, an array of srcFilesCount
-        /// converted string pointers, for the whole call.
+        /// srcFiles is an array of srcFilesCount converted string pointers, which the managed
+        /// overload below keeps fixed for the whole call.
         /// </summary>
         [DllImport("pdfEngine.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
         unsafe static extern CError.PTB_EError PTB_CreateCollection(
@@ -580,6 +580,36 @@ namespace ValdeVo.PDFEngine
                 byte* src, CPreflight.PTB_EPDFAVersion version, byte* relationship,
                 uint flags, byte* dest,
                 PTB_CommonCB cbProgress, IntPtr cbProgressUserData);
+
+        /// <summary>
+        /// Embeds each source file in dest; the count is taken from the array's length.
+        /// </summary>
+        public unsafe static CError.PTB_EError PTB_CreateCollection(
+                String[] srcFiles,
+                String src, CPreflight.PTB_EPDFAVersion version, String relationship,
+                uint flags, String dest,
+                CProgress.PTB_CommonCB_Net cbProgress, IntPtr cbProgressUserData)
+        {
+            CProgress._progressCommonCB = cbProgress;
+            PTB_CommonCB progressCommonCB = null;
+            if (cbProgress != null)
+            {
+                progressCommonCB = new PTB_CommonCB(PTB_CommonCB_Wrapper);
+            }
+
+            byte*[] files = new byte*[srcFiles.Length];
+            for (int i = 0; i < srcFiles.Length; i++)
+            {
+                files[i] = Module1.ej(srcFiles[i]);
+            }
+            fixed (byte** filesFixed = files)
+            {
+                return PTB_CreateCollection(filesFixed, (uint)files.Length,
+                    Module1.ej(src), version, Module1.ej(relationship),
+                    flags, Module1.ej(dest),
+                    progressCommonCB, cbProgressUserData);
+            }
+        }
 
         #endregion //PTB_CreateCollection
 
@@ -764,14 +794,42 @@ namespace ValdeVo.PDFEngine
         #region PTB_EmbedCxF
 
         /// <summary>
-        /// No managed overload is shown; cxfFiles is an array of cxfFilesCount converted string
-        /// pointers that must stay pinned for the call.
+        /// cxfFiles is an array of cxfFilesCount converted string pointers, which the managed
+        /// overload below keeps fixed for the call.
         /// </summary>
         [DllImport("pdfEngine.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
         unsafe static extern CError.PTB_EError PTB_EmbedCxF(
                 byte* src, byte** cxfFiles, uint cxfFilesCount,
                 byte* dest,
                 PTB_CommonCB cbProgress, IntPtr cbProgressUserData);
+
+        /// <summary>
+        /// Embeds the CxF files in dest; the count is taken from the array's length.
+        /// </summary>
+        public unsafe static CError.PTB_EError PTB_EmbedCxF(
+                String src, String[] cxfFiles,
+                String dest,
+                CProgress.PTB_CommonCB_Net cbProgress, IntPtr cbProgressUserData)
+        {
+            CProgress._progressCommonCB = cbProgress;
+            PTB_CommonCB progressCommonCB = null;
+            if (cbProgress != null)
+            {
+                progressCommonCB = new PTB_CommonCB(PTB_CommonCB_Wrapper);
+            }
+
+            byte*[] files = new byte*[cxfFiles.Length];
+            for (int i = 0; i < cxfFiles.Length; i++)
+            {
+                files[i] = Module1.ej(cxfFiles[i]);
+            }
+            fixed (byte** filesFixed = files)
+            {
+                return PTB_EmbedCxF(Module1.ej(src), filesFixed, (uint)files.Length,
+                    Module1.ej(dest),
+                    progressCommonCB, cbProgressUserData);
+            }
+        }
 
         #endregion //PTB_EmbedCxF
 

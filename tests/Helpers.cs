@@ -27,7 +27,7 @@ namespace ValdeVo.PDFEngine.Tests
         /// <summary>
         /// A small PDF with a page a text and any extra objects (layers, XMP, ICC streams).
         /// </summary>
-        public static string Pdf(string folder, string name, string[] pages, string extra = "", string mediaBox = "0 0 612 792")
+        public static string Pdf(string folder, string name, string[] pages, string extra = "", string mediaBox = "0 0 612 792", string trailer = "")
         {
             var pdf = new StringBuilder("%PDF-1.7\n1 0 obj\n<< /Type /Catalog /Pages 2 0 R >>\nendobj\n2 0 obj\n<< /Type /Pages /Count " + pages.Length + " >>\nendobj\n");
             for (int i = 0; i < pages.Length; i++)
@@ -37,7 +37,7 @@ namespace ValdeVo.PDFEngine.Tests
                 pdf.Append($"{page} 0 obj\n<< /Type /Page /Parent 2 0 R /MediaBox [{mediaBox}] /Contents {page + 1} 0 R >>\nendobj\n");
                 pdf.Append($"{page + 1} 0 obj\n<< /Length {content.Length} >>\nstream\n{content}\nendstream\nendobj\n");
             }
-            pdf.Append(extra).Append("trailer\n<< /Root 1 0 R >>\n%%EOF\n");
+            pdf.Append(extra).Append("trailer\n<< /Root 1 0 R " + trailer + ">>\n%%EOF\n");
             string path = Path.Combine(folder, name);
             File.WriteAllText(path, pdf.ToString());
             return path;

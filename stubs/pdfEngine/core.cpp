@@ -234,10 +234,9 @@ E progress(CommonCB cb, void* userData, uint32_t pages) {
     return eNone;
 }
 
-std::vector<std::string> pageRange(const Pdf& pdf, uint32_t firstPage, uint32_t lastPage, uint32_t* first) {
+std::vector<std::string> pageRange(const Pdf& pdf, uint32_t firstPage, uint32_t lastPage) {
     std::vector<std::string> out;
     for (uint32_t i = firstPage; i < pdf.pages.size() && i <= lastPage; i++) out.push_back(pdf.pages[i]);
-    if (first) *first = firstPage;
     return out;
 }
 
@@ -352,3 +351,18 @@ API E PTB_ConvertUTF16ToUTF8(const uint16_t* src, char* buf, uint64_t* size, int
 // The system encoding here is UTF-8.
 API E PTB_ConvertSysToUTF8(const char* src, char* buf, uint64_t* size) { return putUTF8(str(src), buf, size); }
 API E PTB_ConvertUTF8ToSys(const char* src, char* buf, uint64_t* size) { return putUTF8(str(src), buf, size); }
+
+E pageFiles(const Pdf& pdf, const std::string& src, const std::string& folder, const std::string& ext, Rec& rec, uint32_t firstPage,
+            uint32_t lastPage, CommonCB cb, void* userData, const std::function<void(uint32_t idPath, uint32_t page)>& report) {
+    if (!isDir(folder)) return fail(eDestFolder, folder);
+    std::vector<std::string> pages = pageRange(pdf, firstPage, lastPage);
+    if (E e = progress(cb, userData, pages.size())) return e;
+    for (uint32_t i = 0; i < pages.size(); i++) {
+        uint32_t page = firstPage + i;
+        std::string path = joinPath(folder, stem(src) + "_" + std::to_string(page) + "." + ext);
+        std::string content = ext == "pdf" ? makePdf(rec.line, {pages[i]}, pdf.width, pdf.height) : rec.line + "\n";
+        if (E e = writeFile(path, content)) return e;
+        report(newStr(path), page);
+    }
+    return eNone;
+}

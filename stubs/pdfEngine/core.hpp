@@ -1,6 +1,7 @@
 // Stand-in for the native pdfEngine: shared helpers of its exports. The project's README says what it does and does not do.
 #pragma once
 #include <cstdint>
+#include <functional>
 #include <string>
 #include <vector>
 
@@ -70,8 +71,12 @@ std::string makePdf(const std::string& record, const std::vector<std::string>& p
 // Calls the progress callback once a page; a false answer gives PTB_eerrCancel.
 E progress(CommonCB cb, void* userData, uint32_t pages);
 // The texts of a page range; lastPage past the end means the last page.
-std::vector<std::string> pageRange(const Pdf& pdf, uint32_t firstPage, uint32_t lastPage, uint32_t* first = nullptr);
+std::vector<std::string> pageRange(const Pdf& pdf, uint32_t firstPage, uint32_t lastPage);
 // Every "<key>(value)" or "<key> (value)" in a text, with the PDF string escapes undone.
 std::vector<std::string> pdfStrings(const std::string& raw, const std::string& key);
 std::string pdfEscape(const std::string& s);
 std::string fmtNum(double d);
+// A file a page in range in folder, named "<source name>_<page>.<ext>": a one-page PDF for "pdf", else
+// a text file with the record. Each is reported through report with a new string id of its path.
+E pageFiles(const Pdf& pdf, const std::string& src, const std::string& folder, const std::string& ext, Rec& rec, uint32_t firstPage,
+            uint32_t lastPage, CommonCB cb, void* userData, const std::function<void(uint32_t idPath, uint32_t page)>& report);
