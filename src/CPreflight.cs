@@ -271,31 +271,15 @@ namespace ValdeVo.PDFEngine
         /// </summary>
         public static unsafe CError.PTB_EError PTB_CheckPDFA(string doc, PTB_EPDFAVersion version, PTB_HitCB_Net cbHit, IntPtr cbHitUserData, PTB_PreflightCB_Net cbProgress, IntPtr cbProgressUserData, string customProfilePath, TResultID idResult, IntPtr reserved)
         {
-            UInt64 idEng = 0;
-            UInt64 idProf = 0;
-            CError.PTB_EError err = CError.PTB_EError.PTB_eerrNone;
-            if (customProfilePath != null)
+            return PTB_WithProfile(customProfilePath, false, false, (idEng, idProf) =>
             {
-                err = PTB_ImportProfile(customProfilePath, false, false, &idEng, &idProf);
-            }
-            if (err == CError.PTB_EError.PTB_eerrNone)
-            {
-                _hitCB = cbHit;
-                PTB_HitCB cbH = null;
-                if (cbHit != null) { cbH = PTB_HitCB_Wrapper; }
-                _progressPreflightCB = cbProgress;
-                PTB_PreflightCB cbP = null;
-                if (cbProgress != null) { cbP = PTB_PreflightCB_Wrapper; }
+                PTB_StoreCallbacks(null, cbHit, cbProgress, null, out PTB_FixupCB cbF, out PTB_HitCB cbH, out PTB_PreflightCB cbP, out PTB_SaveCB cbS);
 
                 UInt64 idRes = 0;
-                err = PTB_CheckPDFA(Module1.ej(doc), version, cbH, cbHitUserData, cbP, cbProgressUserData, idEng, idProf, &idRes, reserved);
+                CError.PTB_EError err = PTB_CheckPDFA(Module1.ej(doc), version, cbH, cbHitUserData, cbP, cbProgressUserData, idEng, idProf, &idRes, reserved);
                 idResult.id = idRes;
-            }
-            if (idEng != 0)
-            {
-                PTB_PRCEngineDispose(idEng);
-            }
-            return err;
+                return err;
+            });
         }
 
         [DllImport("pdfEngine.dll", EntryPoint = "PTB_Report", CallingConvention = CallingConvention.Cdecl,
@@ -339,36 +323,18 @@ namespace ValdeVo.PDFEngine
         /// </summary>
         public static unsafe CError.PTB_EError PTB_Preflight(string doc, string profilePath, PTB_PRCDynParamCB_Net cbDynParam, IntPtr cbDynParamUserData, PTB_FixupCB_Net cbFixup, IntPtr cbFixupUserData, PTB_HitCB_Net cbHit, IntPtr cbHitUserData, PTB_PreflightCB_Net cbProgress, IntPtr cbProgressUserData, PTB_SaveCB_Net cbSave, IntPtr cbSaveUserData, [MarshalAs(UnmanagedType.U1)] bool ignoreHash, UInt32 flags, UInt32 hitsperpage, UInt32 hitsperdoc, UInt32 firstPage, UInt32 lastPage, TResultID idResult, IntPtr reserved)
         {
-            UInt64 idEng = 0;
-            UInt64 idProf = 0;
-            CError.PTB_EError err = PTB_ImportProfile(profilePath, ignoreHash, false, &idEng, &idProf);
-            if (err == CError.PTB_EError.PTB_eerrNone)
+            return PTB_WithProfile(profilePath, ignoreHash, false, (idEng, idProf) =>
             {
                 _dynParamCB = cbDynParam;
                 PTB_PRCDynParamCB cbD = null;
                 if (cbDynParam != null) { cbD = PTB_PRCDynParamCB_Wrapper; }
-                _fixupCB = cbFixup;
-                PTB_FixupCB cbF = null;
-                if (cbFixup != null) { cbF = PTB_FixupCB_Wrapper; }
-                _hitCB = cbHit;
-                PTB_HitCB cbH = null;
-                if (cbHit != null) { cbH = PTB_HitCB_Wrapper; }
-                _progressPreflightCB = cbProgress;
-                PTB_PreflightCB cbP = null;
-                if (cbProgress != null) { cbP = PTB_PreflightCB_Wrapper; }
-                _saveCB = cbSave;
-                PTB_SaveCB cbS = null;
-                if (cbSave != null) { cbS = PTB_SaveCB_Wrapper; }
+                PTB_StoreCallbacks(cbFixup, cbHit, cbProgress, cbSave, out PTB_FixupCB cbF, out PTB_HitCB cbH, out PTB_PreflightCB cbP, out PTB_SaveCB cbS);
 
                 UInt64 idRes = 0;
-                err = PTB_Preflight6(Module1.ej(doc), idEng, idProf, cbD, cbDynParamUserData, cbF, cbFixupUserData, cbH, cbHitUserData, cbP, cbProgressUserData, cbS, cbSaveUserData, flags, hitsperpage, hitsperdoc, firstPage, lastPage, &idRes, reserved);
+                CError.PTB_EError err = PTB_Preflight6(Module1.ej(doc), idEng, idProf, cbD, cbDynParamUserData, cbF, cbFixupUserData, cbH, cbHitUserData, cbP, cbProgressUserData, cbS, cbSaveUserData, flags, hitsperpage, hitsperdoc, firstPage, lastPage, &idRes, reserved);
                 idResult.id = idRes;
-            }
-            if (idEng != 0)
-            {
-                PTB_PRCEngineDispose(idEng);
-            }
-            return err;
+                return err;
+            });
         }
         /// <summary>
         /// This overload takes a ready-made flags value. Both hit limits (per page and per
@@ -425,10 +391,7 @@ namespace ValdeVo.PDFEngine
         /// </summary>
         public static unsafe CError.PTB_EError PTB_PreflightMetaProfile(string doc, string profilePath, PTB_PRCDynParamCB_Net cbDynParam, IntPtr cbDynParamUserData, PTB_SequenceCB_Net cbSequence, IntPtr cbSequenceUserData, PTB_FixupCB_Net cbFixup, IntPtr cbFixupUserData, PTB_HitCB_Net cbHit, IntPtr cbHitUserData, PTB_PreflightCB_Net cbProgress, IntPtr cbProgressUserData, PTB_SequenceSaveCB_Net cbSequenceSave, IntPtr cbSequenceSaveUserData, [MarshalAs(UnmanagedType.U1)] bool ignoreHash, UInt32 flags, UInt32 firstPage, UInt32 lastPage, TResultID idResult, IntPtr reserved)
         {
-            UInt64 idEng = 0;
-            UInt64 idMPrf = 0;
-            CError.PTB_EError err = PTB_ImportProfile(profilePath, ignoreHash, true, &idEng, &idMPrf);
-            if (err == CError.PTB_EError.PTB_eerrNone)
+            return PTB_WithProfile(profilePath, ignoreHash, true, (idEng, idMPrf) =>
             {
                 _dynParamCB = cbDynParam;
                 PTB_PRCDynParamCB cbD = null;
@@ -436,28 +399,16 @@ namespace ValdeVo.PDFEngine
                 _sequenceCB = cbSequence;
                 PTB_SequenceCB cbQ = null;
                 if (cbSequence != null) { cbQ = PTB_SequenceCB_Wrapper; }
-                _fixupCB = cbFixup;
-                PTB_FixupCB cbF = null;
-                if (cbFixup != null) { cbF = PTB_FixupCB_Wrapper; }
-                _hitCB = cbHit;
-                PTB_HitCB cbH = null;
-                if (cbHit != null) { cbH = PTB_HitCB_Wrapper; }
-                _progressPreflightCB = cbProgress;
-                PTB_PreflightCB cbP = null;
-                if (cbProgress != null) { cbP = PTB_PreflightCB_Wrapper; }
                 _sequenceSaveCB = cbSequenceSave;
-                PTB_SequenceSaveCB cbS = null;
-                if (cbSequenceSave != null) { cbS = PTB_SequenceSaveCB_Wrapper; }
+                PTB_SequenceSaveCB cbQS = null;
+                if (cbSequenceSave != null) { cbQS = PTB_SequenceSaveCB_Wrapper; }
+                PTB_StoreCallbacks(cbFixup, cbHit, cbProgress, null, out PTB_FixupCB cbF, out PTB_HitCB cbH, out PTB_PreflightCB cbP, out PTB_SaveCB cbS);
 
                 UInt64 idRes = 0;
-                err = PTB_PreflightMetaProfile(Module1.ej(doc), idEng, idMPrf, cbD, cbDynParamUserData, cbQ, cbSequenceUserData, cbF, cbFixupUserData, cbH, cbHitUserData, cbP, cbProgressUserData, cbS, cbSequenceSaveUserData, flags, firstPage, lastPage, &idRes, reserved);
+                CError.PTB_EError err = PTB_PreflightMetaProfile(Module1.ej(doc), idEng, idMPrf, cbD, cbDynParamUserData, cbQ, cbSequenceUserData, cbF, cbFixupUserData, cbH, cbHitUserData, cbP, cbProgressUserData, cbQS, cbSequenceSaveUserData, flags, firstPage, lastPage, &idRes, reserved);
                 idResult.id = idRes;
-            }
-            if (idEng != 0)
-            {
-                PTB_PRCEngineDispose(idEng);
-            }
-            return err;
+                return err;
+            });
         }
 
         [DllImport("pdfEngine.dll", EntryPoint = "PTB_ConvertPDFA8", CallingConvention = CallingConvention.Cdecl,
@@ -470,37 +421,15 @@ namespace ValdeVo.PDFEngine
         /// </summary>
         public static unsafe CError.PTB_EError PTB_ConvertPDFA(string doc, PTB_EPDFAVersion version, PTB_FixupCB_Net cbFixup, IntPtr cbFixupUserData, PTB_HitCB_Net cbHit, IntPtr cbHitUserData, PTB_PreflightCB_Net cbProgress, IntPtr cbProgressUserData, PTB_SaveCB_Net cbSave, IntPtr cbSaveUserData, UInt32 flags, string fontfolder, string fontcachefolder, string fontsubstitutionfile, string outputintentfile, string defaultprofile_gray, string defaultprofile_rgb, string defaultprofile_cmyk, string bookmarkfile, string xmpfile, UInt32 forceconv_resolution, [MarshalAs(UnmanagedType.U1)] bool topdf_print, UInt32 topdf_firstPage, UInt32 topdf_lastPage, string customProfilePath, TResultID idResult, IntPtr reserved)
         {
-            UInt64 idEng = 0;
-            UInt64 idProf = 0;
-            CError.PTB_EError err = CError.PTB_EError.PTB_eerrNone;
-            if (customProfilePath != null)
+            return PTB_WithProfile(customProfilePath, false, false, (idEng, idProf) =>
             {
-                err = PTB_ImportProfile(customProfilePath, false, false, &idEng, &idProf);
-            }
-            if (err == CError.PTB_EError.PTB_eerrNone)
-            {
-                _fixupCB = cbFixup;
-                PTB_FixupCB cbF = null;
-                if (cbFixup != null) { cbF = PTB_FixupCB_Wrapper; }
-                _hitCB = cbHit;
-                PTB_HitCB cbH = null;
-                if (cbHit != null) { cbH = PTB_HitCB_Wrapper; }
-                _progressPreflightCB = cbProgress;
-                PTB_PreflightCB cbP = null;
-                if (cbProgress != null) { cbP = PTB_PreflightCB_Wrapper; }
-                _saveCB = cbSave;
-                PTB_SaveCB cbS = null;
-                if (cbSave != null) { cbS = PTB_SaveCB_Wrapper; }
+                PTB_StoreCallbacks(cbFixup, cbHit, cbProgress, cbSave, out PTB_FixupCB cbF, out PTB_HitCB cbH, out PTB_PreflightCB cbP, out PTB_SaveCB cbS);
 
                 UInt64 idRes = 0;
-                err = PTB_ConvertPDFA8(Module1.ej(doc), version, cbF, cbFixupUserData, cbH, cbHitUserData, cbP, cbProgressUserData, cbS, cbSaveUserData, flags, Module1.ej(fontfolder), Module1.ej(fontcachefolder), Module1.ej(fontsubstitutionfile), Module1.ej(outputintentfile), Module1.ej(defaultprofile_gray), Module1.ej(defaultprofile_rgb), Module1.ej(defaultprofile_cmyk), Module1.ej(bookmarkfile), Module1.ej(xmpfile), forceconv_resolution, topdf_print, topdf_firstPage, topdf_lastPage, idEng, idProf, &idRes, reserved);
+                CError.PTB_EError err = PTB_ConvertPDFA8(Module1.ej(doc), version, cbF, cbFixupUserData, cbH, cbHitUserData, cbP, cbProgressUserData, cbS, cbSaveUserData, flags, Module1.ej(fontfolder), Module1.ej(fontcachefolder), Module1.ej(fontsubstitutionfile), Module1.ej(outputintentfile), Module1.ej(defaultprofile_gray), Module1.ej(defaultprofile_rgb), Module1.ej(defaultprofile_cmyk), Module1.ej(bookmarkfile), Module1.ej(xmpfile), forceconv_resolution, topdf_print, topdf_firstPage, topdf_lastPage, idEng, idProf, &idRes, reserved);
                 idResult.id = idRes;
-            }
-            if (idEng != 0)
-            {
-                PTB_PRCEngineDispose(idEng);
-            }
-            return err;
+                return err;
+            });
         }
         /// <summary>
         /// This overload fixes forceconv_resolution at 100 and forwards everything else unchanged.
@@ -747,33 +676,64 @@ namespace ValdeVo.PDFEngine
         }
 
         /// <summary>
-        /// Creates a PRC engine, imports the profile file and finds the id of its profile, or of its
-        /// meta profile. The engine id is handed back on failure too, so the caller disposes it.
+        /// Runs body with the ids of a new PRC engine holding the imported profile file and of its
+        /// profile, or of its meta profile, and disposes the engine after; without a profile file
+        /// body gets 0 and 0. An error on the way is returned as it came.
         /// </summary>
-        private static unsafe CError.PTB_EError PTB_ImportProfile(string profilePath, bool ignoreHash, bool meta, UInt64* idEng, UInt64* idProf)
+        private static unsafe CError.PTB_EError PTB_WithProfile(string profilePath, bool ignoreHash, bool meta, Func<UInt64, UInt64, CError.PTB_EError> body)
         {
-            CError.PTB_EError err = PTB_PRCEngineCreate(idEng);
-            if (err == CError.PTB_EError.PTB_eerrNone)
+            if (profilePath == null)
             {
-                err = PTB_PRCEngineImportPackageFromFile2(*idEng, Module1.ej(profilePath), ignoreHash, null, IntPtr.Zero);
+                return body(0, 0);
             }
+            UInt64 idEng = 0;
+            CError.PTB_EError err = PTB_PRCEngineCreate(&idEng);
             if (err != CError.PTB_EError.PTB_eerrNone)
             {
                 return err;
             }
-            // The enumeration callbacks write each id they are given into the handle's target.
-            GCHandle gch = GCHandle.Alloc((UInt64)0);
-            if (meta)
+            err = PTB_PRCEngineImportPackageFromFile2(idEng, Module1.ej(profilePath), ignoreHash, null, IntPtr.Zero);
+            if (err == CError.PTB_EError.PTB_eerrNone)
             {
-                err = PTB_PRCEnumMetaProfiles(*idEng, PTB_PRCEnumMPrfCallback_Net, (IntPtr)gch);
+                // The enumeration callbacks write each id they are given into the handle's target.
+                GCHandle gch = GCHandle.Alloc((UInt64)0);
+                if (meta)
+                {
+                    err = PTB_PRCEnumMetaProfiles(idEng, PTB_PRCEnumMPrfCallback_Net, (IntPtr)gch);
+                }
+                else
+                {
+                    err = PTB_PRCEnumProfiles(idEng, PTB_PRCEnumProfCallback_Net, (IntPtr)gch);
+                }
+                UInt64 idProf = (UInt64)gch.Target;
+                gch.Free();
+                if (err == CError.PTB_EError.PTB_eerrNone)
+                {
+                    err = body(idEng, idProf);
+                }
             }
-            else
-            {
-                err = PTB_PRCEnumProfiles(*idEng, PTB_PRCEnumProfCallback_Net, (IntPtr)gch);
-            }
-            *idProf = (UInt64)gch.Target;
-            gch.Free();
+            PTB_PRCEngineDispose(idEng);
             return err;
+        }
+
+        /// <summary>
+        /// Stores the managed callbacks for the wrappers and gives the wrappers to hand the engine,
+        /// null where no callback was given.
+        /// </summary>
+        private static unsafe void PTB_StoreCallbacks(PTB_FixupCB_Net cbFixup, PTB_HitCB_Net cbHit, PTB_PreflightCB_Net cbProgress, PTB_SaveCB_Net cbSave, out PTB_FixupCB cbF, out PTB_HitCB cbH, out PTB_PreflightCB cbP, out PTB_SaveCB cbS)
+        {
+            _fixupCB = cbFixup;
+            cbF = null;
+            if (cbFixup != null) { cbF = PTB_FixupCB_Wrapper; }
+            _hitCB = cbHit;
+            cbH = null;
+            if (cbHit != null) { cbH = PTB_HitCB_Wrapper; }
+            _progressPreflightCB = cbProgress;
+            cbP = null;
+            if (cbProgress != null) { cbP = PTB_PreflightCB_Wrapper; }
+            _saveCB = cbSave;
+            cbS = null;
+            if (cbSave != null) { cbS = PTB_SaveCB_Wrapper; }
         }
 
         /// <summary>
