@@ -12,7 +12,7 @@ struct Profile { std::string name; std::vector<uint64_t> rules, fixups, params; 
 struct Meta { std::string name; std::vector<std::string> steps; };
 struct Engine { std::vector<uint64_t> profiles, metas; };
 struct Hit { std::string rule; int32_t severity; uint32_t page; };
-struct Result { std::string doc, profile; uint32_t pages = 0; std::vector<Hit> hits; std::vector<std::pair<std::string, int32_t>> fixups; };
+struct Result { std::string doc, profile; std::vector<Hit> hits; std::vector<std::pair<std::string, int32_t>> fixups; };
 
 static uint64_t g_nextId = 1;
 static std::map<uint64_t, Engine> g_engines;
@@ -232,9 +232,9 @@ static E runProfile(Run& run, uint64_t idProf, Pdf& pdf, bool fixups, bool& chan
     return eNone;
 }
 
-static uint64_t newResult(const std::string& doc, const std::string& profile, const Pdf& pdf) {
+static uint64_t newResult(const std::string& doc, const std::string& profile) {
     uint64_t id = g_nextId++;
-    g_results[id] = {doc, profile, (uint32_t)pdf.pages.size()};
+    g_results[id] = {doc, profile};
     return id;
 }
 
@@ -255,7 +255,7 @@ API E PTB_Preflight6(const char* doc, uint64_t idEng, uint64_t idProf, DynParamC
     for (uint64_t idParam : g_profiles[idProf].params)
         if (cbDynParam) cbDynParam(idParam, dynParamData);
     Run run;
-    run.eng = idEng, run.result = newResult(doc, g_profiles[idProf].name, pdf);
+    run.eng = idEng, run.result = newResult(doc, g_profiles[idProf].name);
     run.hit = cbHit, run.hitData = hitData, run.fixup = cbFixup, run.fixupData = fixupData;
     run.perPage = hitsperpage, run.perDoc = hitsperdoc, run.first = firstPage, run.last = lastPage;
     bool analyzeOnly = flags & 8, changed = false;
@@ -313,7 +313,7 @@ API E PTB_CheckPDFA(const char* doc, int32_t version, HitCB cbHit, void* hitData
     E e = loadPdf(str(doc), pdf);
     if (e != eNone) return e;
     Run run;
-    run.eng = idEng, run.result = newResult(doc, g_profiles.count(idProf) ? g_profiles[idProf].name : "PDF/A", pdf);
+    run.eng = idEng, run.result = newResult(doc, g_profiles.count(idProf) ? g_profiles[idProf].name : "PDF/A");
     run.hit = cbHit, run.hitData = hitData;
     if ((e = parts(cbProgress, progressData, {0, 1})) != eNone || (e = checkPDFA(run, idProf, pdf, version)) != eNone ||
         (e = parts(cbProgress, progressData, {2})) != eNone)
@@ -334,7 +334,7 @@ API E PTB_ConvertPDFA8(const char* doc, int32_t version, FixupCB cbFixup, void* 
     E e = loadPdf(str(doc), pdf);
     if (e != eNone) return e;
     Run run;
-    run.eng = idEng, run.result = newResult(doc, g_profiles.count(idProf) ? g_profiles[idProf].name : "PDF/A", pdf);
+    run.eng = idEng, run.result = newResult(doc, g_profiles.count(idProf) ? g_profiles[idProf].name : "PDF/A");
     run.hit = cbHit, run.hitData = hitData;
     bool convert = !conforms(pdf, version);
     if ((e = parts(cbProgress, progressData, {0, 1})) != eNone || (e = checkPDFA(run, idProf, pdf, version)) != eNone ||
@@ -372,7 +372,7 @@ API E PTB_PreflightMetaProfile(const char* doc, uint64_t idEng, uint64_t idMPrf,
     if (e != eNone) return e;
     if (cbDynParam) PTB_PRCEngineMetaProfileEnumDynParams(idEng, idMPrf, cbDynParam, dynParamData);
     Run run;
-    run.eng = idEng, run.result = newResult(doc, g_metas[idMPrf].name, pdf);
+    run.eng = idEng, run.result = newResult(doc, g_metas[idMPrf].name);
     run.hit = cbHit, run.hitData = hitData, run.fixup = cbFixup, run.fixupData = fixupData;
     run.sequence = cbSequence, run.sequenceData = sequenceData, run.first = firstPage, run.last = lastPage;
     bool changed = false;
