@@ -119,6 +119,10 @@ std::string pdfEscape(const std::string& s) {
     return out;
 }
 
+std::string xmlEscape(const std::string& s) {
+    return replaceAll(replaceAll(replaceAll(replaceAll(s, "&", "&amp;"), "<", "&lt;"), ">", "&gt;"), "\"", "&quot;");
+}
+
 // The PDF string that starts after the '(' at pos; pos ends after its ')'.
 static std::string pdfString(const std::string& raw, size_t& pos) {
     std::string out;
@@ -232,6 +236,13 @@ E progress(CommonCB cb, void* userData, uint32_t pages) {
     for (uint32_t i = 1; cb && i <= pages; i++)
         if (!cb(pages, i, userData)) return fail(eCancel, "cancelled by the progress callback");
     return eNone;
+}
+
+E writePdf(const std::string& dest, Rec& rec, const Pdf& pdf, const std::vector<std::string>& pages, CommonCB cb, void* userData,
+           const std::vector<std::string>& extra) {
+    if (E e = progress(cb, userData, pdf.pages.size())) return e;
+    rec("pages", (uint32_t)pages.size());
+    return writeFile(dest, makePdf(rec.line, pages, pdf.width, pdf.height, extra));
 }
 
 std::vector<std::string> pageRange(const Pdf& pdf, uint32_t firstPage, uint32_t lastPage) {

@@ -65,16 +65,24 @@ struct Pdf {
 };
 // Missing file: PTB_eerrFileSourceFileExist; no "%PDF-": PTB_eerrPreflightNoPDFFile.
 E loadPdf(const std::string& path, Pdf& pdf);
+// Loads the source into a local "pdf", returning the error of a failing load.
+#define LOAD(path)                             \
+    Pdf pdf;                                   \
+    if (E e = loadPdf(path, pdf)) return e;
 // A small valid PDF holding the record line, a page a text, and extra objects (dictionaries or streams).
 std::string makePdf(const std::string& record, const std::vector<std::string>& pages, double width = 612, double height = 792,
                     const std::vector<std::string>& extra = {});
 // Calls the progress callback once a page; a false answer gives PTB_eerrCancel.
 E progress(CommonCB cb, void* userData, uint32_t pages);
+// Reports progress over the source's pages, then writes a PDF of the given pages holding the record.
+E writePdf(const std::string& dest, Rec& rec, const Pdf& pdf, const std::vector<std::string>& pages, CommonCB cb, void* userData,
+           const std::vector<std::string>& extra = {});
 // The texts of a page range; lastPage past the end means the last page.
 std::vector<std::string> pageRange(const Pdf& pdf, uint32_t firstPage, uint32_t lastPage);
 // Every "<key>(value)" or "<key> (value)" in a text, with the PDF string escapes undone.
 std::vector<std::string> pdfStrings(const std::string& raw, const std::string& key);
 std::string pdfEscape(const std::string& s);
+std::string xmlEscape(const std::string& s);
 std::string fmtNum(double d);
 // A file a page in range in folder, named "<source name>_<page>.<ext>": a one-page PDF for "pdf", else
 // a text file with the record. Each is reported through report with a new string id of its path.

@@ -5,19 +5,8 @@
 #include <fnmatch.h>
 #include <sstream>
 
-#define LOAD(path)                             \
-    Pdf pdf;                                   \
-    if (E e = loadPdf(path, pdf)) return e;
-
 typedef void (*CreatedFileCB)(uint32_t idPath, void* userData);
 typedef const char* (*CompareCB)(double differences, void* userData);
-
-static E writePdf(const std::string& dest, Rec& rec, const Pdf& pdf, const std::vector<std::string>& pages, CommonCB cb, void* ud,
-                  const std::vector<std::string>& extra = {}) {
-    if (E e = progress(cb, ud, pdf.pages.size())) return e;
-    rec("pages", (uint32_t)pages.size());
-    return writeFile(dest, makePdf(rec.line, pages, pdf.width, pdf.height, extra));
-}
 
 static E overlay(const char* entry, const char* src, const char* file, int32_t placement, double hoffset, double voffset, const char* dest,
                  CommonCB cb, void* ud) {
@@ -76,10 +65,6 @@ API E PTB_ExtractText(const char* src, const char* dest, CommonCB cb, void* ud) 
     return writeFile(str(dest), text);
 }
 
-static std::string attr(const std::string& s) {
-    return replaceAll(replaceAll(replaceAll(replaceAll(s, "&", "&amp;"), "<", "&lt;"), ">", "&gt;"), "\"", "&quot;");
-}
-
 API E PTB_ExtractContent(const char* src, uint32_t parts, const char* dest, CommonCB cb, void* ud) {
     LOAD(str(src));
     if (E e = progress(cb, ud, pdf.pages.size())) return e;
@@ -94,7 +79,7 @@ API E PTB_ExtractContent(const char* src, uint32_t parts, const char* dest, Comm
                 if (end == start) continue;
                 std::string x0 = fmtNum(72 + 6.0 * start), x1 = fmtNum(72 + 6.0 * end), y0 = fmtNum(y), y1 = fmtNum(y + 12);
                 xml += "  <word";
-                if (parts & 1) xml += " text=\"" + attr(line.substr(start, end - start)) + "\"";
+                if (parts & 1) xml += " text=\"" + xmlEscape(line.substr(start, end - start)) + "\"";
                 if (parts & 2) xml += " bbox=\"" + x0 + " " + y0 + " " + x1 + " " + y1 + "\"";
                 if (parts & 4) xml += " quad=\"" + x0 + " " + y0 + " " + x1 + " " + y0 + " " + x1 + " " + y1 + " " + x0 + " " + y1 + "\"";
                 xml += "/>\n";
@@ -103,8 +88,8 @@ API E PTB_ExtractContent(const char* src, uint32_t parts, const char* dest, Comm
         xml += " </page>\n";
     }
     if (parts & 0x20)
-        for (auto& entry : info(pdf)) xml += " <info key=\"" + attr(entry.first) + "\" value=\"" + attr(entry.second) + "\"/>\n";
-    if (parts & 0x40) xml += " <xmp>" + attr(xmp(pdf)) + "</xmp>\n";
+        for (auto& entry : info(pdf)) xml += " <info key=\"" + xmlEscape(entry.first) + "\" value=\"" + xmlEscape(entry.second) + "\"/>\n";
+    if (parts & 0x40) xml += " <xmp>" + xmlEscape(xmp(pdf)) + "</xmp>\n";
     return writeFile(str(dest), xml + "</content>\n");
 }
 
@@ -300,7 +285,7 @@ API E PTB_ExportZUGFeRD(const char* src, uint32_t parts, const char* destFolder,
     const std::vector<std::pair<uint32_t, std::pair<std::string, std::string>>> outputs = {
         {0x01, {stem(src) + "_images.txt", rec.line + "\n"}},
         {0x02, {"factur-x.xml", xml}},
-        {0x04, {"factur-x.html", "<html><body><pre>" + replaceAll(replaceAll(replaceAll(xml, "&", "&amp;"), "<", "&lt;"), ">", "&gt;") + "</pre></body></html>\n"}},
+        {0x04, {"factur-x.html", "<html><body><pre>" + xmlEscape(xml) + "</pre></body></html>\n"}},
         {0x08, {"synopsis.html", rec.line + "\n"}},
         {0x10, {"validation.txt", rec.line + "\n"}}};
     for (auto& out : outputs) {

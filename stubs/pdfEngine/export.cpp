@@ -3,10 +3,6 @@
 #include "core.hpp"
 #include <sstream>
 
-#define LOAD(path)                             \
-    Pdf pdf;                                   \
-    if (E e = loadPdf(path, pdf)) return e;
-
 typedef void (*PageFileCB)(uint32_t idPath, uint32_t page, void* userData);
 
 extern std::vector<std::string> g_fontPaths;

@@ -5,19 +5,13 @@
 #include <cmath>
 #include <dirent.h>
 
-#define LOAD(path)                             \
-    Pdf pdf;                                   \
-    if (E e = loadPdf(path, pdf)) return e;
 #define NEED_FILE(path) \
     if (!isFile(path)) return fail(eSrcFile, path);
 
-// Reports progress over the source's pages, then writes a PDF of n pages holding the record.
+// Writes a PDF of n pages: the source's pages where their count is kept, else blank ones.
 static E writePdf(const std::string& dest, Rec& rec, const Pdf& pdf, uint32_t n, CommonCB cb, void* userData,
                   const std::vector<std::string>& extra = {}) {
-    if (E e = progress(cb, userData, pdf.pages.size())) return e;
-    rec("pages", n);
-    std::vector<std::string> pages = n == pdf.pages.size() ? pdf.pages : std::vector<std::string>(n);
-    return writeFile(dest, makePdf(rec.line, pages, pdf.width, pdf.height, extra));
+    return writePdf(dest, rec, pdf, n == pdf.pages.size() ? pdf.pages : std::vector<std::string>(n), cb, userData, extra);
 }
 
 static uint32_t ceilDiv(uint32_t a, uint32_t b) { return (a + b - 1) / b; }

@@ -297,27 +297,28 @@ static uint64_t builtIn(std::map<int32_t, uint64_t>& ids, int32_t v, bool rule) 
     return ids[v];
 }
 
-static E checkPDFA(Run& run, uint64_t idProf, Pdf& pdf, int32_t version) {
+// Loads the document and checks it against the PDF/A version (and the custom profile's rules),
+// reporting the preflight parts before and those given after.
+static E checkPDFA(const char* doc, int32_t version, uint64_t idEng, uint64_t idProf, HitCB cbHit, void* hitData, PreflightCB cbProgress,
+                   void* progressData, std::initializer_list<int32_t> after, Pdf& pdf, Run& run) {
     static std::map<int32_t, uint64_t> rules;
-    if (!conforms(pdf, version)) {
-        E e = reportHit(run, 0, builtIn(rules, version, true), 3, 0);
-        if (e != eNone) return e;
-    }
+    if (E e = loadPdf(str(doc), pdf)) return e;
+    run.eng = idEng, run.result = newResult(doc, g_profiles.count(idProf) ? g_profiles[idProf].name : "PDF/A");
+    run.hit = cbHit, run.hitData = hitData;
+    if (E e = parts(cbProgress, progressData, {0, 1})) return e;
+    if (!conforms(pdf, version))
+        if (E e = reportHit(run, 0, builtIn(rules, version, true), 3, 0)) return e;
     bool changed = false;
-    return g_profiles.count(idProf) ? runProfile(run, idProf, pdf, false, changed) : eNone;
+    if (g_profiles.count(idProf))
+        if (E e = runProfile(run, idProf, pdf, false, changed)) return e;
+    return parts(cbProgress, progressData, after);
 }
 
 API E PTB_CheckPDFA(const char* doc, int32_t version, HitCB cbHit, void* hitData, PreflightCB cbProgress, void* progressData,
                     uint64_t idEng, uint64_t idProf, uint64_t* idResult, void*) {
     Pdf pdf;
-    E e = loadPdf(str(doc), pdf);
-    if (e != eNone) return e;
     Run run;
-    run.eng = idEng, run.result = newResult(doc, g_profiles.count(idProf) ? g_profiles[idProf].name : "PDF/A");
-    run.hit = cbHit, run.hitData = hitData;
-    if ((e = parts(cbProgress, progressData, {0, 1})) != eNone || (e = checkPDFA(run, idProf, pdf, version)) != eNone ||
-        (e = parts(cbProgress, progressData, {2})) != eNone)
-        return e;
+    if (E e = checkPDFA(doc, version, idEng, idProf, cbHit, hitData, cbProgress, progressData, {2}, pdf, run)) return e;
     *idResult = run.result;
     return eNone;
 }
@@ -331,15 +332,9 @@ API E PTB_ConvertPDFA8(const char* doc, int32_t version, FixupCB cbFixup, void* 
                        uint64_t idEng, uint64_t idProf, uint64_t* idResult, void*) {
     static std::map<int32_t, uint64_t> fixups;
     Pdf pdf;
-    E e = loadPdf(str(doc), pdf);
-    if (e != eNone) return e;
     Run run;
-    run.eng = idEng, run.result = newResult(doc, g_profiles.count(idProf) ? g_profiles[idProf].name : "PDF/A");
-    run.hit = cbHit, run.hitData = hitData;
+    if (E e = checkPDFA(doc, version, idEng, idProf, cbHit, hitData, cbProgress, progressData, {2, 4, 5}, pdf, run)) return e;
     bool convert = !conforms(pdf, version);
-    if ((e = parts(cbProgress, progressData, {0, 1})) != eNone || (e = checkPDFA(run, idProf, pdf, version)) != eNone ||
-        (e = parts(cbProgress, progressData, {2, 4, 5})) != eNone)
-        return e;
     uint64_t idFxup = builtIn(fixups, version, false);
     int32_t state = convert ? fsSuccess : fsNotRequired;
     g_results[run.result].fixups.push_back({g_fixups[idFxup].name, state});
@@ -400,10 +395,6 @@ static std::vector<Hit> shownHits(const Result& res, uint32_t parts, uint32_t fi
         out.push_back(h);
     }
     return out;
-}
-
-static std::string xmlEscape(const std::string& s) {
-    return replaceAll(replaceAll(replaceAll(replaceAll(s, "&", "&amp;"), "<", "&lt;"), ">", "&gt;"), "\"", "&quot;");
 }
 
 static std::string xmlReport(const Result& res, const std::vector<Hit>& hits) {
