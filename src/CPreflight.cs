@@ -104,7 +104,7 @@ namespace ValdeVo.PDFEngine
             PTB_eHTMLNoDetails = 0x00100000,
             PTB_eHTMLOpenResults = 0x00200000,
 
-            PTB_eHideInfos = 0x00020000,
+            PTB_eHideInfos = 0x00400000,
             PTB_eHideWarnings = 0x00800000,
             PTB_eHideErrors = 0x01000000
         };

@@ -152,8 +152,9 @@ namespace ValdeVo.PDFEngine.Tests
             Assert.StartsWith("%PDF-", text());
             Assert.Contains("(Error | Draft left in | page 0) Tj", text());
 
-            Assert.Equal(OK, PTB_PreflightReport(result, report, PTB_EReportType.PTB_eHTML, PTB_ETextLineEndings.PTB_eLF, PTB_ETextEncoding.PTB_eUTF8, 0, PTB_EResultDetails.PTB_eAllDetails, null, IntPtr.Zero, 0, PTB_MAX_END_PAGE, IntPtr.Zero));
+            Assert.Equal(OK, PTB_PreflightReport(result, report, PTB_EReportType.PTB_eHTML, PTB_ETextLineEndings.PTB_eLF, PTB_ETextEncoding.PTB_eUTF8, (uint)PTB_EResultParts.PTB_eHTMLNoIcons, PTB_EResultDetails.PTB_eAllDetails, null, IntPtr.Zero, 0, PTB_MAX_END_PAGE, IntPtr.Zero));
             Assert.Contains("<li>Warning | Low resolution | page 2</li>", text());
+            Assert.Contains("<li>Info | Customer named | page 0</li>", text());
 
             Assert.Equal(OK, PTB_ReportXML(result, report, 1, 0, 0, 0, 0, 0, 0, null, IntPtr.Zero, 0, PTB_MAX_END_PAGE, IntPtr.Zero));
             Assert.Contains("page=\"0\"", text());

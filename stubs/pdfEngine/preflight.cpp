@@ -390,7 +390,7 @@ static std::vector<Hit> shownHits(const Result& res, uint32_t parts, uint32_t fi
     std::vector<Hit> out;
     for (const Hit& h : res.hits) {
         if ((h.severity == 3 && (parts & 0x01000000)) || (h.severity == 2 && (parts & 0x00800000)) ||
-            (h.severity == 1 && (parts & 0x00020000)) || h.page < firstPage || h.page > lastPage)
+            (h.severity == 1 && (parts & 0x00400000)) || h.page < firstPage || h.page > lastPage)
             continue;
         out.push_back(h);
     }
