@@ -11,7 +11,7 @@
 static std::map<uint64_t, std::string> g_strings;
 static uint64_t g_nextString = 1;
 static std::string g_lastDetail;
-std::vector<std::string> g_fontPaths;
+std::map<int32_t, std::vector<std::string>> g_fontPaths;
 
 uint32_t newStr(const std::string& s) {
     g_strings[g_nextString] = s;
@@ -97,9 +97,13 @@ E writeFile(const std::string& path, const std::string& content) {
     return eNone;
 }
 
+// The shortest form that reads back as d.
 std::string fmtNum(double d) {
     char buf[64];
-    snprintf(buf, sizeof buf, "%g", d);
+    for (int digits = 6; digits <= 17; digits++) {
+        snprintf(buf, sizeof buf, "%.*g", digits, d);
+        if (strtod(buf, nullptr) == d) break;
+    }
     return buf;
 }
 
@@ -170,6 +174,18 @@ static std::string shownText(const std::string& content) {
     return text;
 }
 
+// Whether pos lies in the data of a stream (found by its /Length), such as an embedded file.
+static bool inStream(const std::string& raw, size_t pos) {
+    for (size_t p = raw.find("stream"); p != std::string::npos && p < pos; p = raw.find("stream", p + 1)) {
+        size_t len = raw.rfind("/Length", p);
+        if ((p >= 3 && raw.compare(p - 3, 3, "end") == 0) || len == std::string::npos || raw.find_first_of("\r\n", p) != p + 6) continue;
+        size_t start = raw.find('\n', p) + 1;
+        p = start + atoll(raw.c_str() + len + 7);
+        if (pos < p) return true;
+    }
+    return false;
+}
+
 E loadPdf(const std::string& path, Pdf& pdf) {
     if (!isFile(path)) return fail(eSrcFile, path);
     pdf.raw = readFile(path);
@@ -177,7 +193,7 @@ E loadPdf(const std::string& path, Pdf& pdf) {
     for (const char* key : {"/Type /Page", "/Type/Page"}) {
         size_t len = strlen(key);
         for (size_t p = pdf.raw.find(key); p != std::string::npos; p = pdf.raw.find(key, p + 1)) {
-            if (p + len < pdf.raw.size() && pdf.raw[p + len] == 's') continue;
+            if ((p + len < pdf.raw.size() && pdf.raw[p + len] == 's') || inStream(pdf.raw, p)) continue;
             size_t start = pdf.raw.rfind("obj", p), end = pdf.raw.find("endobj", p);
             std::string page = pdf.raw.substr(start, end - start);
             std::string text;
@@ -312,8 +328,8 @@ API E PTB_LanguageSet(const char* lang) {
 static E setPath(int32_t type, const char* path, bool add) {
     if (!isDir(str(path))) return fail(eSrcFolder, str(path));
     if (type == 3 || type == 4) {   // PTB_eptNormFonts, PTB_eptNormHostFonts
-        if (!add) g_fontPaths.clear();
-        g_fontPaths.push_back(path);
+        if (!add) g_fontPaths[type].clear();
+        g_fontPaths[type].push_back(path);
     }
     return eNone;
 }

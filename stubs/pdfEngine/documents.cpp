@@ -137,7 +137,7 @@ static E differingPages(const char* src1, const char* src2, std::vector<uint32_t
     return eNone;
 }
 
-static E compare(const char* entry, const char* src1, const char* src2, const char* templateFolder, CompareCB cbCompare, void* compareData,
+static E compare(Rec& rec, const char* src1, const char* src2, const char* templateFolder, CompareCB cbCompare, void* compareData,
                  CommonCB cb, void* ud) {
     std::vector<uint32_t> pages;
     Pdf pdf;
@@ -148,18 +148,22 @@ static E compare(const char* entry, const char* src1, const char* src2, const ch
     if (!path) return eNone;
     std::string report = "Differences: " + std::to_string(pages.size()) + "\n";
     for (uint32_t page : pages) report += "page " + std::to_string(page) + "\n";
-    Rec rec(entry);
-    rec("src1", src1)("src2", src2)("differences", (uint32_t)pages.size());
+    rec("differences", (uint32_t)pages.size());
     return writeFile(path, templateFolder ? makePdf(rec.line, {report}) : report);
 }
 
 API E PTB_Compare(const char* src1, const char* src2, int32_t sensitivity, CompareCB cbCompare, void* compareData, CommonCB cb, void* ud) {
-    return compare("PTB_Compare", src1, src2, nullptr, cbCompare, compareData, cb, ud);
+    Rec rec("PTB_Compare");
+    rec("src1", src1)("src2", src2)("sensitivity", sensitivity);
+    return compare(rec, src1, src2, nullptr, cbCompare, compareData, cb, ud);
 }
 
 API E PTB_CompareAsReport(const char* src1, const char* src2, int32_t channels, double threshold, double areathreshold, uint32_t diffresolution,
                           uint32_t flags, const char* templateFolder, CompareCB cbCompare, void* compareData, CommonCB cb, void* ud) {
-    return compare("PTB_CompareAsReport", src1, src2, templateFolder ? templateFolder : "", cbCompare, compareData, cb, ud);
+    Rec rec("PTB_CompareAsReport");
+    rec("src1", src1)("src2", src2)("channels", channels)("threshold", threshold)("areathreshold", areathreshold)("diffresolution", diffresolution)
+        ("flags", flags)("templateFolder", templateFolder);
+    return compare(rec, src1, src2, templateFolder ? templateFolder : "", cbCompare, compareData, cb, ud);
 }
 
 API E PTB_CompareAsImage(const char* src1, const char* src2, int32_t channels, double threshold, double areathreshold, uint32_t diffresolution,
@@ -245,16 +249,17 @@ API E PTB_CreateZUGFeRD(const char* src, const char* xml, const char* dest, Comm
     return embedFiles(rec, src, {str(xml)}, "factur-x.xml", dest, cb, ud);
 }
 
-// Writes the embedded files whose names fit the pattern and that accept() takes into destFolder.
+// Writes the embedded files whose names fit the pattern and that accept() takes into destFolder, then hands each path to written().
 static E extractFiles(const char* src, const char* pattern, const char* destFolder, CommonCB cb, void* ud,
-                      const std::function<bool(const std::string& name, const std::string& path)>& accept) {
+                      const std::function<bool(const std::string& name)>& accept, const std::function<void(uint32_t idPath)>& written) {
     LOAD(str(src));
     if (!isDir(str(destFolder))) return fail(eDestFolder, str(destFolder));
     if (E e = progress(cb, ud, pdf.pages.size())) return e;
     for (const Embedded& file : embedded(pdf)) {
         std::string path = joinPath(destFolder, file.name);
-        if (fnmatch(pattern, file.name.c_str(), 0) != 0 || !accept(file.name, path)) continue;
+        if (fnmatch(pattern, file.name.c_str(), 0) != 0 || !accept(file.name)) continue;
         if (E e = writeFile(path, file.bytes)) return e;
+        written(newStr(path));
     }
     return eNone;
 }
@@ -262,13 +267,12 @@ static E extractFiles(const char* src, const char* pattern, const char* destFold
 API E PTB_ExtractEmbeddedFiles(const char* src, const char* filter, bool plain, const char* destFolder,
                                bool (*cbFile)(uint32_t idFile, void* ud), void* fileData, CommonCB cb, void* ud) {
     return extractFiles(src, filter ? filter : "*", destFolder, cb, ud,
-                        [&](const std::string& name, const std::string&) { return !cbFile || cbFile(newStr(name), fileData); });
+                        [&](const std::string& name) { return !cbFile || cbFile(newStr(name), fileData); }, [](uint32_t) {});
 }
 
 API E PTB_ExtractCxF(const char* src, const char* destFolder, CreatedFileCB cbFile, void* fileData, CommonCB cb, void* ud) {
-    return extractFiles(src, "*.cxf", destFolder, cb, ud, [&](const std::string&, const std::string& path) {
-        if (cbFile) cbFile(newStr(path), fileData);
-        return true;
+    return extractFiles(src, "*.[cC][xX][fF]", destFolder, cb, ud, [](const std::string&) { return true; }, [&](uint32_t idPath) {
+        if (cbFile) cbFile(idPath, fileData);
     });
 }
 

@@ -1,11 +1,12 @@
 // Stand-in for the native pdfEngine: export to EPS, images, PostScript, HTML and EPUB, and the
 // conversion of Office documents and e-mails to PDF. The project's README says what it does and does not do.
 #include "core.hpp"
+#include <map>
 #include <sstream>
 
 typedef void (*PageFileCB)(uint32_t idPath, uint32_t page, void* userData);
 
-extern std::vector<std::string> g_fontPaths;
+extern std::map<int32_t, std::vector<std::string>> g_fontPaths;
 
 static const char* imageExt(int32_t format) {
     static const char* ext[] = {"jpg", "png", "tif", "pdf"};
@@ -94,10 +95,11 @@ static std::vector<std::string> missingFonts(const std::string& text) {
     std::stringstream lines(text);
     for (std::string line; std::getline(lines, line);) {
         if (line.compare(0, 6, "font: ") != 0) continue;
-        std::string font = line.substr(6);
+        std::string font = line.substr(6, line.find_last_not_of('\r') - 5);
         bool found = false;
-        for (const std::string& folder : g_fontPaths)
-            found |= isFile(joinPath(folder, font + ".ttf")) || isFile(joinPath(folder, font + ".otf"));
+        for (auto& paths : g_fontPaths)
+            for (const std::string& folder : paths.second)
+                found |= isFile(joinPath(folder, font + ".ttf")) || isFile(joinPath(folder, font + ".otf"));
         if (!found) missing.push_back(font);
     }
     return missing;

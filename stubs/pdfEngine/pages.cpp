@@ -193,10 +193,19 @@ static std::vector<std::string> namesAfter(const std::string& raw, const std::st
     return out;
 }
 
-static size_t count(const std::string& raw, const std::string& key) {
-    size_t n = 0;
-    for (size_t p = raw.find(key); p != std::string::npos; p = raw.find(key, p + 1)) n++;
-    return n;
+// The data of the ICC profile streams that "/ICCBased <num> 0 R" refers to, each object once; a missing object gives none.
+static std::vector<std::string> iccProfiles(const std::string& raw) {
+    std::vector<std::string> nums, out;
+    for (size_t p = raw.find("/ICCBased"); p != std::string::npos; p = raw.find("/ICCBased", p + 1)) {
+        std::string num = std::to_string(atoi(raw.c_str() + p + 9));
+        size_t obj = raw.find("\n" + num + " 0 obj"), start = raw.find("stream\n", obj), end = raw.find("\nendstream", start);
+        if (obj == std::string::npos || start == std::string::npos || end == std::string::npos ||
+            std::find(nums.begin(), nums.end(), num) != nums.end())
+            continue;
+        nums.push_back(num);
+        out.push_back(raw.substr(start + 7, end - start - 7));
+    }
+    return out;
 }
 
 API E PTB_EnumerateLayers(const char* src, int32_t spotnames, int32_t fontnames, int32_t iccnames, const char* dest, CommonCB cb, void* ud) {
@@ -208,7 +217,7 @@ API E PTB_EnumerateLayers(const char* src, int32_t spotnames, int32_t fontnames,
     for (const std::string& name : layerNames(pdf)) out += "layer: " + name + "\n";
     for (const std::string& name : spotnames ? namesAfter(pdf.raw, "/Separation") : std::vector<std::string>()) out += "spot: " + name + "\n";
     for (const std::string& name : fontnames ? namesAfter(pdf.raw, "/BaseFont") : std::vector<std::string>()) out += "font: " + name + "\n";
-    if (iccnames) out += "icc profiles: " + std::to_string(count(pdf.raw, "/ICCBased")) + "\n";
+    if (iccnames) out += "icc profiles: " + std::to_string(iccProfiles(pdf.raw).size()) + "\n";
     return writeFile(str(dest), out);
 }
 
@@ -261,13 +270,10 @@ API E PTB_ExtractICCProfile(const uint16_t* src, const uint16_t* (*cbSave)(uint3
     LOAD(u16(src));
     if (E e = progress(cb, ud, pdf.pages.size())) return e;
     int index = 0;
-    for (size_t p = pdf.raw.find("/ICCBased"); p != std::string::npos; p = pdf.raw.find("/ICCBased", p + 1)) {
-        std::string num = std::to_string(atoi(pdf.raw.c_str() + p + 9));
-        size_t obj = pdf.raw.find("\n" + num + " 0 obj"), start = pdf.raw.find("stream\n", obj), end = pdf.raw.find("\nendstream", start);
-        if (obj == std::string::npos || start == std::string::npos || end == std::string::npos) continue;
+    for (const std::string& profile : iccProfiles(pdf.raw)) {
         const uint16_t* path = cbSave ? cbSave(newStr(stem(u16(src)) + "_" + std::to_string(index++) + ".icc"), saveData) : nullptr;
         if (!path) continue;
-        if (E e = writeFile(u16(path), pdf.raw.substr(start + 7, end - start - 7))) return e;
+        if (E e = writeFile(u16(path), profile)) return e;
     }
     return eNone;
 }
