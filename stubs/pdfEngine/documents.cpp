@@ -251,7 +251,7 @@ API E PTB_CreateZUGFeRD(const char* src, const char* xml, const char* dest, Comm
 
 // Writes the embedded files whose names fit the pattern and that accept() takes into destFolder, then hands each path to written().
 static E extractFiles(const char* src, const char* pattern, const char* destFolder, CommonCB cb, void* ud,
-                      const std::function<bool(const std::string& name)>& accept, const std::function<void(uint32_t idPath)>& written) {
+                      const std::function<bool(const std::string& name)>& accept, const std::function<void(const std::string& path)>& written) {
     LOAD(str(src));
     if (!isDir(str(destFolder))) return fail(eDestFolder, str(destFolder));
     if (E e = progress(cb, ud, pdf.pages.size())) return e;
@@ -259,7 +259,7 @@ static E extractFiles(const char* src, const char* pattern, const char* destFold
         std::string path = joinPath(destFolder, file.name);
         if (fnmatch(pattern, file.name.c_str(), 0) != 0 || !accept(file.name)) continue;
         if (E e = writeFile(path, file.bytes)) return e;
-        written(newStr(path));
+        written(path);
     }
     return eNone;
 }
@@ -267,12 +267,12 @@ static E extractFiles(const char* src, const char* pattern, const char* destFold
 API E PTB_ExtractEmbeddedFiles(const char* src, const char* filter, bool plain, const char* destFolder,
                                bool (*cbFile)(uint32_t idFile, void* ud), void* fileData, CommonCB cb, void* ud) {
     return extractFiles(src, filter ? filter : "*", destFolder, cb, ud,
-                        [&](const std::string& name) { return !cbFile || cbFile(newStr(name), fileData); }, [](uint32_t) {});
+                        [&](const std::string& name) { return !cbFile || cbFile(newStr(name), fileData); }, [](const std::string&) {});
 }
 
 API E PTB_ExtractCxF(const char* src, const char* destFolder, CreatedFileCB cbFile, void* fileData, CommonCB cb, void* ud) {
-    return extractFiles(src, "*.[cC][xX][fF]", destFolder, cb, ud, [](const std::string&) { return true; }, [&](uint32_t idPath) {
-        if (cbFile) cbFile(idPath, fileData);
+    return extractFiles(src, "*.[cC][xX][fF]", destFolder, cb, ud, [](const std::string&) { return true; }, [&](const std::string& path) {
+        if (cbFile) cbFile(newStr(path), fileData);
     });
 }
 
