@@ -9,12 +9,12 @@ namespace ValdeVo.PDFEngine {
     public class CStrings {
     // Check valid
 	[DllImport("pdfEngine.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl, EntryPoint = "PTB_IsValidStringID", ExactSpelling = true)]
+	[return: MarshalAs(UnmanagedType.I1)]
 	private static extern bool PTB_IsValidStringID(System.UInt64 id);
 
     /// <summary>
     /// Forwards the raw id, so a TStringID built from a 32-bit callback value is widened here.
     /// </summary>
-    [return: MarshalAs(UnmanagedType.I1)]
     public static bool PTB_IsValidStringID(TStringID strID) {
         return PTB_IsValidStringID(strID.id);
     }

@@ -20,22 +20,22 @@ namespace ValdeVo.PDFEngine {
 	/// endian follows the running machine.
 	/// </summary>
 	[DllImport("pdfEngine.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl, EntryPoint = "PTB_ConvertUTF8ToUTF16", ExactSpelling = true)] unsafe
-	private static extern CError.PTB_EError PTB_ConvertUTF8ToUTF16([MarshalAs(UnmanagedType.LPStr)]String strSource,
+	private static extern CError.PTB_EError PTB_ConvertUTF8ToUTF16(byte* strSource,
 			System.UInt16* bufTarget, System.UInt64* bufSize, PTB_ConvertEUTF16Endian utf16Endian);
 
 	[DllImport("pdfEngine.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl, EntryPoint = "PTB_ConvertUTF16ToUTF8", ExactSpelling = true)] unsafe
 	private static extern CError.PTB_EError PTB_ConvertUTF16ToUTF8(System.UInt16* strSource, 
-		      [MarshalAs(UnmanagedType.LPStr)]StringBuilder bufTarget, System.UInt64* bufSize, PTB_ConvertEUTF16Endian utf16Endian);
+		      byte* bufTarget, System.UInt64* bufSize, PTB_ConvertEUTF16Endian utf16Endian);
 
 	/// <summary>
-	/// The source string is marshalled as a narrow LPStr, and the result is written into the
-	/// StringBuilder.
+	/// The source string is marshalled as a narrow LPStr, and the UTF-8 result is written into a
+	/// byte buffer that the wrapper decodes into the StringBuilder.
 	/// </summary>
 	[DllImport("pdfEngine.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl, EntryPoint = "PTB_ConvertSysToUTF8", ExactSpelling = true)] unsafe
-	private static extern CError.PTB_EError PTB_ConvertSysToUTF8([MarshalAs(UnmanagedType.LPStr)]String strSource, [MarshalAs(UnmanagedType.LPStr)]StringBuilder bufTarget, System.UInt64* bufSize);
+	private static extern CError.PTB_EError PTB_ConvertSysToUTF8([MarshalAs(UnmanagedType.LPStr)]String strSource, byte* bufTarget, System.UInt64* bufSize);
 
 	[DllImport("pdfEngine.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl, EntryPoint = "PTB_ConvertUTF8ToSys", ExactSpelling = true)] unsafe
-	private static extern CError.PTB_EError PTB_ConvertUTF8ToSys([MarshalAs(UnmanagedType.LPStr)]String strSource, [MarshalAs(UnmanagedType.LPStr)]StringBuilder bufTarget, System.UInt64* bufSize);
+	private static extern CError.PTB_EError PTB_ConvertUTF8ToSys(byte* strSource, [MarshalAs(UnmanagedType.LPStr)]StringBuilder bufTarget, System.UInt64* bufSize);
 
 	/// <summary>
 	/// bufSize holds the target's capacity in code units; it gets the count written, or the count
@@ -44,7 +44,7 @@ namespace ValdeVo.PDFEngine {
 	public static unsafe CError.PTB_EError PTB_ConvertUTF8ToUTF16(String strSource, TStringUTF16 bufTarget, TSizeType bufSize, PTB_ConvertEUTF16Endian utf16Endian) {
 		System.UInt64 size = bufSize.size;
 		CError.PTB_EError err;
-		fixed (System.UInt16* target = bufTarget.str) { err = PTB_ConvertUTF8ToUTF16(strSource, target, &size, utf16Endian); }
+		fixed (System.UInt16* target = bufTarget.str) { err = PTB_ConvertUTF8ToUTF16(Module1.ej(strSource), target, &size, utf16Endian); }
 		bufSize.size = size;
 		return err;
 	}
@@ -55,21 +55,26 @@ namespace ValdeVo.PDFEngine {
 	public static unsafe CError.PTB_EError PTB_ConvertUTF16ToUTF8(TStringUTF16 strSource, StringBuilder bufTarget, TSizeType bufSize, PTB_ConvertEUTF16Endian utf16Endian) {
 		System.UInt64 size = bufSize.size;
 		CError.PTB_EError err;
-		fixed (System.UInt16* source = strSource.str) { err = PTB_ConvertUTF16ToUTF8(source, bufTarget, &size, utf16Endian); }
+		byte[] target = new byte[size];
+		fixed (System.UInt16* source = strSource.str) fixed (byte* t = target) { err = PTB_ConvertUTF16ToUTF8(source, t, &size, utf16Endian); }
 		bufSize.size = size;
+		if (err == CError.PTB_EError.PTB_eerrNone) bufTarget.Clear().Append(Encoding.UTF8.GetString(target, 0, Array.IndexOf(target, (byte)0)));
 		return err;
 	}
 
 	public static unsafe CError.PTB_EError PTB_ConvertSysToUTF8(String strSource, StringBuilder bufTarget, TSizeType bufSize) {
 		System.UInt64 size = bufSize.size;
-		CError.PTB_EError err = PTB_ConvertSysToUTF8(strSource, bufTarget, &size);
+		CError.PTB_EError err;
+		byte[] target = new byte[size];
+		fixed (byte* t = target) { err = PTB_ConvertSysToUTF8(strSource, t, &size); }
 		bufSize.size = size;
+		if (err == CError.PTB_EError.PTB_eerrNone) bufTarget.Clear().Append(Encoding.UTF8.GetString(target, 0, Array.IndexOf(target, (byte)0)));
 		return err;
 	}
 
 	public static unsafe CError.PTB_EError PTB_ConvertUTF8ToSys(String strSource, StringBuilder bufTarget, TSizeType bufSize) {
 		System.UInt64 size = bufSize.size;
-		CError.PTB_EError err = PTB_ConvertUTF8ToSys(strSource, bufTarget, &size);
+		CError.PTB_EError err = PTB_ConvertUTF8ToSys(Module1.ej(strSource), bufTarget, &size);
 		bufSize.size = size;
 		return err;
 	}

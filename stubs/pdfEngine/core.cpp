@@ -269,7 +269,7 @@ std::vector<std::string> pageRange(const Pdf& pdf, uint32_t firstPage, uint32_t 
 
 // ---- strings ----
 
-API int32_t PTB_IsValidStringID(uint64_t id) { return g_strings.count(id) ? 1 : 0; }
+API bool PTB_IsValidStringID(uint64_t id) { return g_strings.count(id) != 0; }
 
 API E PTB_StringLength(uint64_t id, uint64_t* size) {
     auto it = g_strings.find(id);
