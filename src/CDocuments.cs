@@ -251,8 +251,8 @@ namespace ValdeVo.PDFEngine
                 progressCommonCB = new PTB_CommonCB(PTB_CommonCB_Wrapper);
             }
             return PTB_Overlay(
-                Module1.ej(src), Module1.ej(overlayFile), placement,
-                hoffset, voffset, Module1.ej(dest),
+                UTF8String.Alloc(src), UTF8String.Alloc(overlayFile), placement,
+                hoffset, voffset, UTF8String.Alloc(dest),
                 progressCommonCB, cbProgressUserData);
         }
 
@@ -279,8 +279,8 @@ namespace ValdeVo.PDFEngine
                 progressCommonCB = new PTB_CommonCB(PTB_CommonCB_Wrapper);
             }
             return PTB_Underlay(
-                Module1.ej(src), Module1.ej(underlayFile), placement,
-                hoffset, voffset, Module1.ej(dest),
+                UTF8String.Alloc(src), UTF8String.Alloc(underlayFile), placement,
+                hoffset, voffset, UTF8String.Alloc(dest),
                 progressCommonCB, cbProgressUserData);
         }
 
@@ -304,7 +304,7 @@ namespace ValdeVo.PDFEngine
             {
                 progressCommonCB = new PTB_CommonCB(PTB_CommonCB_Wrapper);
             }
-            return PTB_ExtractXMPMetadata(Module1.ej(src), Module1.ej(cfg), Module1.ej(dest),
+            return PTB_ExtractXMPMetadata(UTF8String.Alloc(src), UTF8String.Alloc(cfg), UTF8String.Alloc(dest),
                 progressCommonCB, cbProgressUserData);
         }
 
@@ -350,10 +350,10 @@ namespace ValdeVo.PDFEngine
             }
 
             return PTB_Visualizer(
-                Module1.ej(src), format, smlobj,
+                UTF8String.Alloc(src), format, smlobj,
                 inkcov, bmpres, imgres, parts,  resolution, width, height, 
                 firstPage, lastPage,
-                Module1.ej(destFolder), visualizerCB, cbVisualizerUserData,
+                UTF8String.Alloc(destFolder), visualizerCB, cbVisualizerUserData,
                 progressCommonCB, cbProgressUserData);
         }
 
@@ -377,7 +377,7 @@ namespace ValdeVo.PDFEngine
                 progressCommonCB = new PTB_CommonCB(PTB_CommonCB_Wrapper);
             }
 
-            return PTB_ExtractText(Module1.ej(src), Module1.ej(dest),
+            return PTB_ExtractText(UTF8String.Alloc(src), UTF8String.Alloc(dest),
                 progressCommonCB, cbProgressUserData);
         }
 
@@ -402,8 +402,8 @@ namespace ValdeVo.PDFEngine
             }
 
             return PTB_ExtractContent(
-                Module1.ej(src), parts,
-                Module1.ej(dest), progressCommonCB, cbProgressUserData);
+                UTF8String.Alloc(src), parts,
+                UTF8String.Alloc(dest), progressCommonCB, cbProgressUserData);
         }
 
         #endregion //PTB_ExtractContent
@@ -426,7 +426,7 @@ namespace ValdeVo.PDFEngine
                 progressCommonCB = new PTB_CommonCB(PTB_CommonCB_Wrapper);
             }
 
-            return PTB_Redistill(Module1.ej(src), Module1.ej(pdfsetting), Module1.ej(dest),
+            return PTB_Redistill(UTF8String.Alloc(src), UTF8String.Alloc(pdfsetting), UTF8String.Alloc(dest),
                         progressCommonCB, cbProgressUserData);
         }
 
@@ -473,7 +473,7 @@ namespace ValdeVo.PDFEngine
                 progressCommonCB = new PTB_CommonCB(PTB_CommonCB_Wrapper);
             }
 
-            return PTB_Compare(Module1.ej(src1), Module1.ej(src2), sensitivity,
+            return PTB_Compare(UTF8String.Alloc(src1), UTF8String.Alloc(src2), sensitivity,
                                 compareCB, cbCompareUserData,
                                 progressCommonCB, cbProgressUserData);
         }
@@ -513,8 +513,8 @@ namespace ValdeVo.PDFEngine
                 progressCommonCB = new PTB_CommonCB(PTB_CommonCB_Wrapper);
             }
 
-            return PTB_CompareAsReport(Module1.ej(src1), Module1.ej(src2), channels, threshold, areathreshold,
-                                diffresolution, flags, Module1.ej(templateFolder),
+            return PTB_CompareAsReport(UTF8String.Alloc(src1), UTF8String.Alloc(src2), channels, threshold, areathreshold,
+                                diffresolution, flags, UTF8String.Alloc(templateFolder),
                                 compareCB, cbCompareUserData,
                                 progressCommonCB, cbProgressUserData);
         }
@@ -558,10 +558,10 @@ namespace ValdeVo.PDFEngine
                 progressCommonCB = new PTB_CommonCB(PTB_CommonCB_Wrapper);
             }
 
-            return PTB_CompareAsImage(Module1.ej(src1), Module1.ej(src2), channels, threshold, areathreshold,
+            return PTB_CompareAsImage(UTF8String.Alloc(src1), UTF8String.Alloc(src2), channels, threshold, areathreshold,
                                 diffresolution, compareFlags,
                                 imageFormat, resolution, jpegFormat, compression, colorpsace,
-                                Module1.ej(simulationProfile), imageFlags, Module1.ej(destFolder),
+                                UTF8String.Alloc(simulationProfile), imageFlags, UTF8String.Alloc(destFolder),
                                 saveAsImageCB, cbSaveAsImageUserData,
                                 progressCommonCB, cbProgressUserData);
         }
@@ -600,13 +600,13 @@ namespace ValdeVo.PDFEngine
             byte*[] files = new byte*[srcFiles.Length];
             for (int i = 0; i < srcFiles.Length; i++)
             {
-                files[i] = Module1.ej(srcFiles[i]);
+                files[i] = UTF8String.Alloc(srcFiles[i]);
             }
             fixed (byte** filesFixed = files)
             {
                 return PTB_CreateCollection(filesFixed, (uint)files.Length,
-                    Module1.ej(src), version, Module1.ej(relationship),
-                    flags, Module1.ej(dest),
+                    UTF8String.Alloc(src), version, UTF8String.Alloc(relationship),
+                    flags, UTF8String.Alloc(dest),
                     progressCommonCB, cbProgressUserData);
             }
         }
@@ -657,7 +657,7 @@ namespace ValdeVo.PDFEngine
             }
 
             return PTB_ExtractEmbeddedFiles(
-                Module1.ej(src), Module1.ej(filter), plain, Module1.ej(destFolder),
+                UTF8String.Alloc(src), UTF8String.Alloc(filter), plain, UTF8String.Alloc(destFolder),
                 embeddedFilesCB, cbEmbeddedFilesUserData, progressCommonCB, cbProgressUserData);
         }
 
@@ -683,7 +683,7 @@ namespace ValdeVo.PDFEngine
             }
 
             return PTB_CreateZUGFeRD(
-                Module1.ej(src), Module1.ej(xml), Module1.ej(dest),
+                UTF8String.Alloc(src), UTF8String.Alloc(xml), UTF8String.Alloc(dest),
                 progressCommonCB, cbProgressUserData);
         }
 
@@ -735,7 +735,7 @@ namespace ValdeVo.PDFEngine
             }
 
             return PTB_ExportZUGFeRD(
-                Module1.ej(src), parts, Module1.ej(destFolder),
+                UTF8String.Alloc(src), parts, UTF8String.Alloc(destFolder),
                 exportZUGFeRD, cbExportZUGFeRDUserData,
                 progressCommonCB, cbProgressUserData);
         }
@@ -784,7 +784,7 @@ namespace ValdeVo.PDFEngine
             }
 
             return PTB_QuickInfo(
-                Module1.ej(src),
+                UTF8String.Alloc(src),
                 quickInfoCB, cbQuickInfoUserData,
                 progressCommonCB, cbProgressUserData);
         }
@@ -821,12 +821,12 @@ namespace ValdeVo.PDFEngine
             byte*[] files = new byte*[cxfFiles.Length];
             for (int i = 0; i < cxfFiles.Length; i++)
             {
-                files[i] = Module1.ej(cxfFiles[i]);
+                files[i] = UTF8String.Alloc(cxfFiles[i]);
             }
             fixed (byte** filesFixed = files)
             {
-                return PTB_EmbedCxF(Module1.ej(src), filesFixed, (uint)files.Length,
-                    Module1.ej(dest),
+                return PTB_EmbedCxF(UTF8String.Alloc(src), filesFixed, (uint)files.Length,
+                    UTF8String.Alloc(dest),
                     progressCommonCB, cbProgressUserData);
             }
         }
@@ -868,7 +868,7 @@ namespace ValdeVo.PDFEngine
             }
 
             return PTB_ExtractCxF(
-                Module1.ej(src), Module1.ej(destFolder),
+                UTF8String.Alloc(src), UTF8String.Alloc(destFolder),
                 extractCxF, cbExtractCxFUserData,
                 progressCommonCB, cbProgressUserData);
         }
@@ -902,8 +902,8 @@ namespace ValdeVo.PDFEngine
                 progressCommonCB = new PTB_CommonCB(PTB_CommonCB_Wrapper);
             }
             return PTB_TilingByNumber(
-                Module1.ej(src), hNumber, vNumber, hConstruction, vConstruction,
-                hOverlap, vOverlap, flags, Module1.ej(dest),
+                UTF8String.Alloc(src), hNumber, vNumber, hConstruction, vConstruction,
+                hOverlap, vOverlap, flags, UTF8String.Alloc(dest),
                 progressCommonCB, cbProgressUserData);
         }
 
@@ -936,8 +936,8 @@ namespace ValdeVo.PDFEngine
                 progressCommonCB = new PTB_CommonCB(PTB_CommonCB_Wrapper);
             }
             return PTB_TilingBySize(
-                Module1.ej(src), hSize, vSize, hConstruction, vConstruction,
-                hOverlap, vOverlap, flags, Module1.ej(dest),
+                UTF8String.Alloc(src), hSize, vSize, hConstruction, vConstruction,
+                hOverlap, vOverlap, flags, UTF8String.Alloc(dest),
                 progressCommonCB, cbProgressUserData);
         }
 
@@ -983,7 +983,7 @@ namespace ValdeVo.PDFEngine
 
         /// <summary>
         /// Runs on the engine's thread during a comparison. A null message from the user callback,
-        /// or no callback at all, is still passed through Module1.ej, so the engine gets whatever
+        /// or no callback at all, is still passed through UTF8String.Alloc, so the engine gets whatever
         /// that helper yields for null.
         /// </summary>
         private unsafe static byte* PTB_CompareCB_Wrapper(double differences, IntPtr userData)
@@ -993,9 +993,9 @@ namespace ValdeVo.PDFEngine
             {
                 msg = _compareCB(differences, userData);
             }
-            // The returned pointer comes from Module1.ej after this method exits, so its lifetime
+            // The returned pointer comes from UTF8String.Alloc after this method exits, so its lifetime
             // is whatever that helper gives; the engine reads it after the wrapper has returned.
-            return Module1.ej(msg);
+            return UTF8String.Alloc(msg);
         }
 
         #endregion //PTB_CompareAsReport

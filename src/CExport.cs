@@ -123,17 +123,17 @@ namespace ValdeVo.PDFEngine
             // native engine may call them, which this synchronous call covers only until it
             // returns.
             return PTB_SaveAsEPS(
-                    Module1.ej(src),
+                    UTF8String.Alloc(src),
                     postscriptLevel,
                     flags,
                     lineWeight,
-                    Module1.ej(simulationProfile),
+                    UTF8String.Alloc(simulationProfile),
                     transparencyQuality,
                     gradientResolution,
                     bitmapResolution,
                     firstPage,
                     lastPage,
-                    Module1.ej(destFolder),
+                    UTF8String.Alloc(destFolder),
                     saveAsEPSCBtmp,
                     cbSaveAsEPSUserData,
                     cbProgressTmp,
@@ -301,7 +301,7 @@ namespace ValdeVo.PDFEngine
                 cbProgressTmp = new CProgress.PTB_CommonCB(CProgress.PTB_CommonCB_Wrapper);
 
             return PTB_SaveAsImage5(
-                   Module1.ej(src),
+                   UTF8String.Alloc(src),
                    imageFormat,
                    resolution,
                    width,
@@ -309,13 +309,13 @@ namespace ValdeVo.PDFEngine
                    jpegFormat,
                    compression,
                    colorpsace,
-                   Module1.ej(simulationProfile),
+                   UTF8String.Alloc(simulationProfile),
                    flags,
                    pagebox,
-                   Module1.ej(rect),
+                   UTF8String.Alloc(rect),
                    firstPage,
                    lastPage,
-                   Module1.ej(destFolder),
+                   UTF8String.Alloc(destFolder),
                    saveAsImageCBtmp,
                    cbSaveAsImageUserData,
                    cbProgressTmp,
@@ -486,16 +486,16 @@ namespace ValdeVo.PDFEngine
                 cbProgressTmp = new CProgress.PTB_CommonCB(CProgress.PTB_CommonCB_Wrapper);
 
             // Resolves to the private native overload because every string argument is first
-            // converted to byte* by Module1.ej.
+            // converted to byte* by UTF8String.Alloc.
             return PTB_SaveAsImage(
-                   Module1.ej(src),
+                   UTF8String.Alloc(src),
                    imageFormat,
-                   Module1.ej(resolution),
+                   UTF8String.Alloc(resolution),
                    jpegFormat,
                    compression,
                    firstPage,
                    lastPage,
-                   Module1.ej(destFolder),
+                   UTF8String.Alloc(destFolder),
                    saveAsImageCBtmp,
                    cbSaveAsImageUserData,
                    cbProgressTmp,
@@ -533,7 +533,7 @@ namespace ValdeVo.PDFEngine
 
         /// <summary>
         /// Password is marshalled as a narrow LPStr, unlike the other strings, which go through
-        /// Module1.ej.
+        /// UTF8String.Alloc.
         /// </summary>
         [DllImport("pdfEngine.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
 		unsafe private static extern CError.PTB_EError PTB_SaveAsPDF4(
@@ -588,13 +588,13 @@ namespace ValdeVo.PDFEngine
 
             bool fontsubstitutionTmp = fontsubstitution;
             CError.PTB_EError err = PTB_SaveAsPDF4(
-                   Module1.ej(src),
+                   UTF8String.Alloc(src),
                    firstPage,
                    lastPage,
                    flags,
-                   Module1.ej(pdfsetting),
+                   UTF8String.Alloc(pdfsetting),
                    password,
-                   Module1.ej(dest),
+                   UTF8String.Alloc(dest),
                    &fontsubstitutionTmp,
                    cbProgressTmp,
                    cbProgressUserData);
@@ -636,16 +636,16 @@ namespace ValdeVo.PDFEngine
                 cbProgressTmp = new CProgress.PTB_CommonCB(CProgress.PTB_CommonCB_Wrapper);
 
             return PTB_SaveAsPDF7(
-                   Module1.ej(src),
+                   UTF8String.Alloc(src),
                    firstPage,
                    lastPage,
                    flags,
-                   Module1.ej(pdfsetting),
+                   UTF8String.Alloc(pdfsetting),
                    password,
-                   Module1.ej(prologue),
-                   Module1.ej(epilogue),
-                   Module1.ej(logfile),
-                   Module1.ej(dest),
+                   UTF8String.Alloc(prologue),
+                   UTF8String.Alloc(epilogue),
+                   UTF8String.Alloc(logfile),
+                   UTF8String.Alloc(dest),
                    exportPDFFontCBtmp,
                    cbMissingFontUserData,
                    cbProgressTmp,
@@ -810,17 +810,17 @@ namespace ValdeVo.PDFEngine
                 cbProgressTmp = new CProgress.PTB_CommonCB(CProgress.PTB_CommonCB_Wrapper);
 
             return PTB_SaveAsPostScript(
-                    Module1.ej(src),
+                    UTF8String.Alloc(src),
                     postscriptLevel,
                     flags,
                     lineWeight,
-                    Module1.ej(simulationProfile),
+                    UTF8String.Alloc(simulationProfile),
                     transparencyQuality,
                     gradientResolution,
                     bitmapResolution,
                     firstPage,
                     lastPage,
-                    Module1.ej(dest),
+                    UTF8String.Alloc(dest),
                     cbProgressTmp,
                     cbProgressUserData);
 		}
@@ -851,9 +851,9 @@ namespace ValdeVo.PDFEngine
                 cbProgressTmp = new CProgress.PTB_CommonCB(CProgress.PTB_CommonCB_Wrapper);
 
             return PTB_SaveAsHTML(
-                    Module1.ej(src),
-                    Module1.ej(styleFolder), 
-                    Module1.ej(destFolder),
+                    UTF8String.Alloc(src),
+                    UTF8String.Alloc(styleFolder), 
+                    UTF8String.Alloc(destFolder),
                     cbProgressTmp,
                     cbProgressUserData
                 );
@@ -881,9 +881,9 @@ namespace ValdeVo.PDFEngine
                 cbProgressTmp = new CProgress.PTB_CommonCB(CProgress.PTB_CommonCB_Wrapper);
 
             return PTB_SaveAsEPUB(
-                    Module1.ej(src),
-                    Module1.ej(styleFolder), 
-                    Module1.ej(dest),
+                    UTF8String.Alloc(src),
+                    UTF8String.Alloc(styleFolder), 
+                    UTF8String.Alloc(dest),
                     cbProgressTmp,
                     cbProgressUserData
                 );
@@ -984,15 +984,15 @@ namespace ValdeVo.PDFEngine
                 cbProgressTmp = new CProgress.PTB_CommonCB(CProgress.PTB_CommonCB_Wrapper);
 
             return PTB_SaveEmailAsPDF(
-                   Module1.ej(src),
-                   Module1.ej(templateFolder),
+                   UTF8String.Alloc(src),
+                   UTF8String.Alloc(templateFolder),
                    level,
                    attachments,
                    flags,
                    onerror,
-                   Module1.ej(noconvert),
-                   Module1.ej(noembed),
-                   Module1.ej(dest),
+                   UTF8String.Alloc(noconvert),
+                   UTF8String.Alloc(noembed),
+                   UTF8String.Alloc(dest),
                    saveAsImageCBtmp,
                    cbAttachmentUserData,
                    cbProgressTmp,

@@ -276,7 +276,7 @@ namespace ValdeVo.PDFEngine
                 PTB_StoreCallbacks(null, cbHit, cbProgress, null, out PTB_FixupCB cbF, out PTB_HitCB cbH, out PTB_PreflightCB cbP, out PTB_SaveCB cbS);
 
                 UInt64 idRes = 0;
-                CError.PTB_EError err = PTB_CheckPDFA(Module1.ej(doc), version, cbH, cbHitUserData, cbP, cbProgressUserData, idEng, idProf, &idRes, reserved);
+                CError.PTB_EError err = PTB_CheckPDFA(UTF8String.Alloc(doc), version, cbH, cbHitUserData, cbP, cbProgressUserData, idEng, idProf, &idRes, reserved);
                 idResult.id = idRes;
                 return err;
             });
@@ -331,7 +331,7 @@ namespace ValdeVo.PDFEngine
                 PTB_StoreCallbacks(cbFixup, cbHit, cbProgress, cbSave, out PTB_FixupCB cbF, out PTB_HitCB cbH, out PTB_PreflightCB cbP, out PTB_SaveCB cbS);
 
                 UInt64 idRes = 0;
-                CError.PTB_EError err = PTB_Preflight6(Module1.ej(doc), idEng, idProf, cbD, cbDynParamUserData, cbF, cbFixupUserData, cbH, cbHitUserData, cbP, cbProgressUserData, cbS, cbSaveUserData, flags, hitsperpage, hitsperdoc, firstPage, lastPage, &idRes, reserved);
+                CError.PTB_EError err = PTB_Preflight6(UTF8String.Alloc(doc), idEng, idProf, cbD, cbDynParamUserData, cbF, cbFixupUserData, cbH, cbHitUserData, cbP, cbProgressUserData, cbS, cbSaveUserData, flags, hitsperpage, hitsperdoc, firstPage, lastPage, &idRes, reserved);
                 idResult.id = idRes;
                 return err;
             });
@@ -405,7 +405,7 @@ namespace ValdeVo.PDFEngine
                 PTB_StoreCallbacks(cbFixup, cbHit, cbProgress, null, out PTB_FixupCB cbF, out PTB_HitCB cbH, out PTB_PreflightCB cbP, out PTB_SaveCB cbS);
 
                 UInt64 idRes = 0;
-                CError.PTB_EError err = PTB_PreflightMetaProfile(Module1.ej(doc), idEng, idMPrf, cbD, cbDynParamUserData, cbQ, cbSequenceUserData, cbF, cbFixupUserData, cbH, cbHitUserData, cbP, cbProgressUserData, cbQS, cbSequenceSaveUserData, flags, firstPage, lastPage, &idRes, reserved);
+                CError.PTB_EError err = PTB_PreflightMetaProfile(UTF8String.Alloc(doc), idEng, idMPrf, cbD, cbDynParamUserData, cbQ, cbSequenceUserData, cbF, cbFixupUserData, cbH, cbHitUserData, cbP, cbProgressUserData, cbQS, cbSequenceSaveUserData, flags, firstPage, lastPage, &idRes, reserved);
                 idResult.id = idRes;
                 return err;
             });
@@ -426,7 +426,7 @@ namespace ValdeVo.PDFEngine
                 PTB_StoreCallbacks(cbFixup, cbHit, cbProgress, cbSave, out PTB_FixupCB cbF, out PTB_HitCB cbH, out PTB_PreflightCB cbP, out PTB_SaveCB cbS);
 
                 UInt64 idRes = 0;
-                CError.PTB_EError err = PTB_ConvertPDFA8(Module1.ej(doc), version, cbF, cbFixupUserData, cbH, cbHitUserData, cbP, cbProgressUserData, cbS, cbSaveUserData, flags, Module1.ej(fontfolder), Module1.ej(fontcachefolder), Module1.ej(fontsubstitutionfile), Module1.ej(outputintentfile), Module1.ej(defaultprofile_gray), Module1.ej(defaultprofile_rgb), Module1.ej(defaultprofile_cmyk), Module1.ej(bookmarkfile), Module1.ej(xmpfile), forceconv_resolution, topdf_print, topdf_firstPage, topdf_lastPage, idEng, idProf, &idRes, reserved);
+                CError.PTB_EError err = PTB_ConvertPDFA8(UTF8String.Alloc(doc), version, cbF, cbFixupUserData, cbH, cbHitUserData, cbP, cbProgressUserData, cbS, cbSaveUserData, flags, UTF8String.Alloc(fontfolder), UTF8String.Alloc(fontcachefolder), UTF8String.Alloc(fontsubstitutionfile), UTF8String.Alloc(outputintentfile), UTF8String.Alloc(defaultprofile_gray), UTF8String.Alloc(defaultprofile_rgb), UTF8String.Alloc(defaultprofile_cmyk), UTF8String.Alloc(bookmarkfile), UTF8String.Alloc(xmpfile), forceconv_resolution, topdf_print, topdf_firstPage, topdf_lastPage, idEng, idProf, &idRes, reserved);
                 idResult.id = idRes;
                 return err;
             });
@@ -588,7 +588,7 @@ namespace ValdeVo.PDFEngine
                 cbP = PTB_PreflightCB_Wrapper;
             }
 
-            return PTB_Report(idResult.id, Module1.ej(dest), type, txtending, txtencode, parts, details, Module1.ej(externalResource), cbP, cbProgressUserData, firstPage, lastPage, reserved);
+            return PTB_Report(idResult.id, UTF8String.Alloc(dest), type, txtending, txtencode, parts, details, UTF8String.Alloc(externalResource), cbP, cbProgressUserData, firstPage, lastPage, reserved);
         }
 
         /// <summary>
@@ -605,7 +605,7 @@ namespace ValdeVo.PDFEngine
                 cbP = PTB_PreflightCB_Wrapper;
             }
 
-            return PTB_ReportXML(idResult.id, Module1.ej(dest), maxNumPages, maxNumImages, maxNumFonts, maxNumColorSpaces, maxNumSmoothShades, maxNumPatterns, maxNumFormXObjects, cbP, cbProgressUserData, firstPage, lastPage, reserved);
+            return PTB_ReportXML(idResult.id, UTF8String.Alloc(dest), maxNumPages, maxNumImages, maxNumFonts, maxNumColorSpaces, maxNumSmoothShades, maxNumPatterns, maxNumFormXObjects, cbP, cbProgressUserData, firstPage, lastPage, reserved);
         }
         /// <summary>
         /// This takes the raw id out of the managed TResultID for the native release call.
@@ -628,7 +628,7 @@ namespace ValdeVo.PDFEngine
 
         public static unsafe CError.PTB_EError PTB_PRCSetDynParamValueString(TDynParamID idParam, string strValue)
         {
-            return PTB_PRCSetDynParamValueString(idParam.id, Module1.ej(strValue));
+            return PTB_PRCSetDynParamValueString(idParam.id, UTF8String.Alloc(strValue));
         }
         /// <summary>
         /// The engine calls this with a raw id. It is wrapped in TDynParamID before reaching the
@@ -644,7 +644,7 @@ namespace ValdeVo.PDFEngine
         }
 
         /// <summary>
-        /// With no stored callback, returnValue stays null and is still passed through Module1.ej,
+        /// With no stored callback, returnValue stays null and is still passed through UTF8String.Alloc,
         /// so the engine always gets that conversion's result for null.
         /// </summary>
         private static unsafe byte* PTB_SequenceSaveCB_Wrapper(PTB_ESequenceReason reason, ulong idCurrentPath, IntPtr userData)
@@ -655,7 +655,7 @@ namespace ValdeVo.PDFEngine
                 TStringID idPath = new TStringID(idCurrentPath);
                 returnValue = _sequenceSaveCB(reason, idPath, userData);
             }
-            return Module1.ej(returnValue);
+            return UTF8String.Alloc(returnValue);
         }
 
         /// <summary>
@@ -672,7 +672,7 @@ namespace ValdeVo.PDFEngine
                 TStringID idPath = new TStringID(currentPath);
                 returnValue = _saveCB(idRes, reason, reasonPDFX, versionPDFX, reasonPDFA, versionPDFA, idPath, userData);
             }
-            return Module1.ej(returnValue);
+            return UTF8String.Alloc(returnValue);
         }
 
         /// <summary>
@@ -692,7 +692,7 @@ namespace ValdeVo.PDFEngine
             {
                 return err;
             }
-            err = PTB_PRCEngineImportPackageFromFile2(idEng, Module1.ej(profilePath), ignoreHash, null, IntPtr.Zero);
+            err = PTB_PRCEngineImportPackageFromFile2(idEng, UTF8String.Alloc(profilePath), ignoreHash, null, IntPtr.Zero);
             if (err == CError.PTB_EError.PTB_eerrNone)
             {
                 // The enumeration callbacks write each id they are given into the handle's target.

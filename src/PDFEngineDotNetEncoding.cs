@@ -44,7 +44,7 @@ namespace ValdeVo.PDFEngine {
 	public static unsafe CError.PTB_EError PTB_ConvertUTF8ToUTF16(String strSource, TStringUTF16 bufTarget, TSizeType bufSize, PTB_ConvertEUTF16Endian utf16Endian) {
 		System.UInt64 size = bufSize.size;
 		CError.PTB_EError err;
-		fixed (System.UInt16* target = bufTarget.str) { err = PTB_ConvertUTF8ToUTF16(Module1.ej(strSource), target, &size, utf16Endian); }
+		fixed (System.UInt16* target = bufTarget.str) { err = PTB_ConvertUTF8ToUTF16(UTF8String.Alloc(strSource), target, &size, utf16Endian); }
 		bufSize.size = size;
 		return err;
 	}
@@ -74,7 +74,7 @@ namespace ValdeVo.PDFEngine {
 
 	public static unsafe CError.PTB_EError PTB_ConvertUTF8ToSys(String strSource, StringBuilder bufTarget, TSizeType bufSize) {
 		System.UInt64 size = bufSize.size;
-		CError.PTB_EError err = PTB_ConvertUTF8ToSys(Module1.ej(strSource), bufTarget, &size);
+		CError.PTB_EError err = PTB_ConvertUTF8ToSys(UTF8String.Alloc(strSource), bufTarget, &size);
 		bufSize.size = size;
 		return err;
 	}

@@ -55,7 +55,7 @@ namespace ValdeVo.PDFEngine {
         PTB_CommonCB cb=null;
         // With no managed callback, null goes to the engine and no wrapper is called.
         if (cbProgress!=null) cb=PTB_CommonCB_Wrapper;
-		return PTB_EnumerateLayers(Module1.ej(src), spotnames, fontnames, iccnames, Module1.ej(dest), cb, cbProgressUserData);
+		return PTB_EnumerateLayers(UTF8String.Alloc(src), spotnames, fontnames, iccnames, UTF8String.Alloc(dest), cb, cbProgressUserData);
 	}
 
 	[DllImport("pdfEngine.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl, EntryPoint = "PTB_ImportAsLayer", ExactSpelling = true)] unsafe
@@ -65,7 +65,7 @@ namespace ValdeVo.PDFEngine {
         _progressCommonCB = cbProgress;
         PTB_CommonCB cb=null;
         if (cbProgress!=null) cb=PTB_CommonCB_Wrapper;
-		return PTB_ImportAsLayer(Module1.ej(src), Module1.ej(importFile), Module1.ej(layername), Module1.ej(dest), cb, cbProgressUserData);
+		return PTB_ImportAsLayer(UTF8String.Alloc(src), UTF8String.Alloc(importFile), UTF8String.Alloc(layername), UTF8String.Alloc(dest), cb, cbProgressUserData);
 	}
 
 	[DllImport("pdfEngine.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl, EntryPoint = "PTB_SplitLayers", ExactSpelling = true)] unsafe
@@ -83,7 +83,7 @@ namespace ValdeVo.PDFEngine {
         PTB_CommonCB cb2=null;
         if (cbProgress!=null) cb2=PTB_CommonCB_Wrapper;
 
-		return PTB_SplitLayers(Module1.ej(src), singlePages, Module1.ej(destFolder), cb1, cbSplitLayersUserData, cb2, cbProgressUserData);
+		return PTB_SplitLayers(UTF8String.Alloc(src), singlePages, UTF8String.Alloc(destFolder), cb1, cbSplitLayersUserData, cb2, cbProgressUserData);
 	}
 
     /// <summary>

@@ -116,7 +116,7 @@ namespace ValdeVo.PDFEngine {
         [MarshalAs(UnmanagedType.LPStr)]String pathtolib, 
         [MarshalAs(UnmanagedType.LPStr)]String lang)
     {
-        return PTB_LibInit2(keycode, keycodeAdOn, Module1.ej(pathtolib), lang);
+        return PTB_LibInit2(keycode, keycodeAdOn, UTF8String.Alloc(pathtolib), lang);
     }
 
     /// <summary>
@@ -150,14 +150,14 @@ namespace ValdeVo.PDFEngine {
         PTB_EPathType type, 
         String path)
     {
-		return PTB_LibSetPath(type, Module1.ej(path));
+		return PTB_LibSetPath(type, UTF8String.Alloc(path));
 	}
 
 	public static unsafe CError.PTB_EError PTB_LibAddPath(
         PTB_EPathType type, 
         String path)
     {
-		return PTB_LibAddPath(type, Module1.ej(path));
+		return PTB_LibAddPath(type, UTF8String.Alloc(path));
 	}
 
     /// <summary>

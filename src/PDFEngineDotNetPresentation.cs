@@ -78,7 +78,7 @@ namespace ValdeVo.PDFEngine {
         _progressCommonCB=cbProgress;
         PTB_CommonCB cb=null;
         if (cbProgress!=null) cb=PTB_CommonCB_Wrapper;
-		return PTB_Presentation(Module1.ej(src), transition, selfrunning, fullscreen, blackpage, progress, Module1.ej(dest), cb, cbProgressUserData);
+		return PTB_Presentation(UTF8String.Alloc(src), transition, selfrunning, fullscreen, blackpage, progress, UTF8String.Alloc(dest), cb, cbProgressUserData);
 	}
 
 	public static unsafe CError.PTB_EError PTB_Handout(String src, 
@@ -93,7 +93,7 @@ namespace ValdeVo.PDFEngine {
         _progressCommonCB=cbProgress;
         PTB_CommonCB cb=null;
         if (cbProgress!=null) cb=PTB_CommonCB_Wrapper;
-		return PTB_Handout(Module1.ej(src), slotconfig, notes, slidefirstpage, pageformat, Module1.ej(dest), cb, cbProgressUserData);
+		return PTB_Handout(UTF8String.Alloc(src), slotconfig, notes, slidefirstpage, pageformat, UTF8String.Alloc(dest), cb, cbProgressUserData);
 	}
 
 	public static unsafe CError.PTB_EError PTB_PassePartout(String src, 
@@ -106,7 +106,7 @@ namespace ValdeVo.PDFEngine {
         _progressCommonCB=cbProgress;
         PTB_CommonCB cb=null;
         if (cbProgress!=null) cb=PTB_CommonCB_Wrapper;
-		return PTB_PassePartout(Module1.ej(src), Module1.ej(background), borderwidth, Module1.ej(dest), cb, cbProgressUserData);
+		return PTB_PassePartout(UTF8String.Alloc(src), UTF8String.Alloc(background), borderwidth, UTF8String.Alloc(dest), cb, cbProgressUserData);
 	}
 
 	public static unsafe CError.PTB_EError PTB_LightTable(String src, 
@@ -121,7 +121,7 @@ namespace ValdeVo.PDFEngine {
         _progressCommonCB=cbProgress;
         PTB_CommonCB cb=null;
         if (cbProgress!=null) cb=PTB_CommonCB_Wrapper;
-		return PTB_LightTable(Module1.ej(src), pagewidth, pageheight, columns, Module1.ej(background), Module1.ej(dest), cb, cbProgressUserData);
+		return PTB_LightTable(UTF8String.Alloc(src), pagewidth, pageheight, columns, UTF8String.Alloc(background), UTF8String.Alloc(dest), cb, cbProgressUserData);
 	}
 }
 }
