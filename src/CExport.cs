@@ -974,9 +974,9 @@ namespace ValdeVo.PDFEngine
             // it.
             _emailAttachmentCB = cbAttachment;
 
-            PTB_EmailAttachmentCB saveAsImageCBtmp = null;
+            PTB_EmailAttachmentCB emailAttachmentCBtmp = null;
             if (cbAttachment != null)
-                saveAsImageCBtmp = new PTB_EmailAttachmentCB(PTB_EmailAttachmentCB_Wrapper);
+                emailAttachmentCBtmp = new PTB_EmailAttachmentCB(PTB_EmailAttachmentCB_Wrapper);
 
             _progressCommonCB = cbProgress;
             CProgress.PTB_CommonCB cbProgressTmp = null;
@@ -993,7 +993,7 @@ namespace ValdeVo.PDFEngine
                    UTF8String.Alloc(noconvert),
                    UTF8String.Alloc(noembed),
                    UTF8String.Alloc(dest),
-                   saveAsImageCBtmp,
+                   emailAttachmentCBtmp,
                    cbAttachmentUserData,
                    cbProgressTmp,
                    cbProgressUserData

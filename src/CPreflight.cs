@@ -315,7 +315,7 @@ namespace ValdeVo.PDFEngine
         [DllImport("pdfEngine.dll", EntryPoint = "PTB_Preflight6", CallingConvention = CallingConvention.Cdecl,
                CharSet = CharSet.Unicode, ExactSpelling = true)]
         [MethodImpl(MethodImplOptions.ForwardRef)]
-        private extern unsafe static CError.PTB_EError PTB_Preflight6(byte* doc, UInt64 idEng, UInt64 idProf, PTB_PRCDynParamCB cbDynParam, IntPtr cbDynParamUserData, PTB_FixupCB cbFixup, IntPtr cbFixupUserData, PTB_HitCB cbHit, IntPtr cbHitUserData, PTB_PreflightCB cbProgress, IntPtr cbProgressUserData, PTB_SaveCB cbSave, IntPtr cbSaveUserData, UInt32 flags, UInt32 hitspaerpage, UInt32 hitsperdoc, UInt32 firstPage, UInt32 lastPage, UInt64* idResult, IntPtr reserved);
+        private extern unsafe static CError.PTB_EError PTB_Preflight6(byte* doc, UInt64 idEng, UInt64 idProf, PTB_PRCDynParamCB cbDynParam, IntPtr cbDynParamUserData, PTB_FixupCB cbFixup, IntPtr cbFixupUserData, PTB_HitCB cbHit, IntPtr cbHitUserData, PTB_PreflightCB cbProgress, IntPtr cbProgressUserData, PTB_SaveCB cbSave, IntPtr cbSaveUserData, UInt32 flags, UInt32 hitsperpage, UInt32 hitsperdoc, UInt32 firstPage, UInt32 lastPage, UInt64* idResult, IntPtr reserved);
         /// <summary>
         /// The fullest overload, which the others call. It imports the profile into a new PRC engine,
         /// runs PTB_Preflight6 with it and disposes the engine; an error on the way is returned as
