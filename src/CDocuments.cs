@@ -9,7 +9,7 @@ namespace ValdeVo.PDFEngine
         /// All bits set, the largest uint; passed as lastPage it reaches the engine unchanged, as
         /// the upper bound of the page range.
         /// </summary>
-        public static uint PTB_MAX_END_PAGE = 0xFFFFFFFF;
+        public static uint PTB_MAX_END_PAGE = uint.MaxValue;
 
         #region Enums
 

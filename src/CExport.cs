@@ -14,7 +14,7 @@ namespace ValdeVo.PDFEngine
         /// <summary>
         /// Passed as lastPage to mean "through the last page"; it is the largest UInt32 value.
         /// </summary>
-        public static uint PTB_MAX_END_PAGE = 0xffffffff;
+        public static uint PTB_MAX_END_PAGE = uint.MaxValue;
 
         /// <summary>
         /// Flag values are single bits and may be combined with | before being passed as the UInt32

@@ -459,7 +459,7 @@ namespace ValdeVo.PDFEngine
         /// This is uint.MaxValue (2^32 - 1). Passing it as lastPage asks for every page up to the
         /// end of the document.
         /// </summary>
-        public static uint PTB_MAX_END_PAGE = 4294967295;
+        public static uint PTB_MAX_END_PAGE = uint.MaxValue;
         #endregion
 
     }
