@@ -33,7 +33,7 @@ namespace ValdeVo.PDFEngine
             if (_splitPDFCB != null)
             {
                 // The id widens from 32 to 64 bits, which is what TStringID takes.
-                TStringID stringPath = new TStringID((UInt64)idFile);
+                TStringID stringPath = new TStringID(idFile);
                 _splitPDFCB(stringPath, page, userData);
             }
         }

@@ -25,7 +25,7 @@ namespace ValdeVo.PDFEngine
             string fullfilename = null;
             if (_iccSaveCB != null)
             {
-                TStringID path = new TStringID((UInt64)currentPath);
+                TStringID path = new TStringID(currentPath);
                 fullfilename = _iccSaveCB(path, userData);
             }
 

@@ -29,11 +29,9 @@ namespace ValdeVo.PDFEngine
             if (CProgress._progressPreflightCB != null)
             {
                 // The native string id arrives as a uint and is widened to ulong. The value is
-                // unchanged, so 42 becomes id 42.
-                TStringID tstringID = new TStringID((ulong)idStr);
-                // A false result from the host handler goes back to native code as a request to
-                // cancel.
-                result = CProgress._progressPreflightCB(max, current, part, tstringID, userData);
+                // unchanged, so 42 becomes id 42. A false result from the host handler goes back to
+                // native code as a request to cancel.
+                result = CProgress._progressPreflightCB(max, current, part, new TStringID(idStr), userData);
             }
             return result;
         }
@@ -44,8 +42,7 @@ namespace ValdeVo.PDFEngine
             bool result = true;
             if (CProgress._progressPRCCB != null)
             {
-                TStringID tstringID = new TStringID((ulong)idStr);
-                result = CProgress._progressPRCCB(max, current, tstringID, userData);
+                result = CProgress._progressPRCCB(max, current, new TStringID(idStr), userData);
             }
             return result;
         }
