@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
 namespace ValdeVo.PDFEngine
@@ -262,7 +261,6 @@ namespace ValdeVo.PDFEngine
 
         [DllImport("pdfEngine.dll", EntryPoint = "PTB_CheckPDFA", CallingConvention = CallingConvention.Cdecl,
                CharSet = CharSet.Unicode, ExactSpelling = true)]
-        [MethodImpl(MethodImplOptions.ForwardRef)]
         private extern unsafe static CError.PTB_EError PTB_CheckPDFA(byte* doc, PTB_EPDFAVersion version, PTB_HitCB cbHit, IntPtr cbHitUserData, PTB_PreflightCB cbProgress, IntPtr cbProgressUserData, UInt64 idEng, UInt64 idProf, UInt64* idResult, IntPtr reserved);
 
         /// <summary>
@@ -284,37 +282,30 @@ namespace ValdeVo.PDFEngine
 
         [DllImport("pdfEngine.dll", EntryPoint = "PTB_Report", CallingConvention = CallingConvention.Cdecl,
                CharSet = CharSet.Unicode, ExactSpelling = true)]
-        [MethodImpl(MethodImplOptions.ForwardRef)]
         private extern unsafe static CError.PTB_EError PTB_Report(UInt64 idResult, byte* dest, PTB_EReportType type, PTB_ETextLineEndings txtending, PTB_ETextEncoding txtencode, UInt32 parts, PTB_EResultDetails details, byte* externalResource, PTB_PreflightCB cbProgress, IntPtr cbProgressUserData, UInt32 firstPage, UInt32 lastPage, IntPtr reserved);
 
         [DllImport("pdfEngine.dll", EntryPoint = "PTB_ReportXML", CallingConvention = CallingConvention.Cdecl,
                CharSet = CharSet.Unicode, ExactSpelling = true)]
-        [MethodImpl(MethodImplOptions.ForwardRef)]
         private extern unsafe static CError.PTB_EError PTB_ReportXML(UInt64 idResult, byte* dest, UInt32 maxNumPages, UInt32 maxNumImages, UInt32 maxNumFonts, UInt32 maxNumColorSpaces, UInt32 maxNumSmoothShades, UInt32 maxNumPatterns, UInt32 maxNumFormXObjects, PTB_PreflightCB cbProgress, IntPtr cbProgressUserData, UInt32 firstPage, UInt32 lastPage, IntPtr reserved);
 
         [DllImport("pdfEngine.dll", EntryPoint = "PTB_PreflightRelease", CallingConvention = CallingConvention.Cdecl,
                CharSet = CharSet.Unicode, ExactSpelling = true)]
-        [MethodImpl(MethodImplOptions.ForwardRef)]
         private extern static CError.PTB_EError PTB_PreflightRelease(UInt64 idResult, IntPtr reserved);
 
         [DllImport("pdfEngine.dll", EntryPoint = "PTB_PRCEngineProfileEnumDynParams", CallingConvention = CallingConvention.Cdecl,
                CharSet = CharSet.Unicode, ExactSpelling = true)]
-        [MethodImpl(MethodImplOptions.ForwardRef)]
         private extern static CError.PTB_EError PTB_PRCEngineProfileEnumDynParams(UInt64 idEng, UInt64 idProf, PTB_PRCDynParamCB cb, IntPtr userData);
 
         [DllImport("pdfEngine.dll", EntryPoint = "PTB_PRCGetDynParamData", CallingConvention = CallingConvention.Cdecl,
                CharSet = CharSet.Unicode, ExactSpelling = true)]
-        [MethodImpl(MethodImplOptions.ForwardRef)]
         private extern unsafe static CError.PTB_EError PTB_PRCGetDynParamData(UInt64 idParam, PTB_PRCEDataType edt, UInt64* idStr);
 
         [DllImport("pdfEngine.dll", EntryPoint = "PTB_PRCSetDynParamValueString", CallingConvention = CallingConvention.Cdecl,
                CharSet = CharSet.Unicode, ExactSpelling = true)]
-        [MethodImpl(MethodImplOptions.ForwardRef)]
         private extern unsafe static CError.PTB_EError PTB_PRCSetDynParamValueString(UInt64 idParam, byte* strValue);
 
         [DllImport("pdfEngine.dll", EntryPoint = "PTB_Preflight6", CallingConvention = CallingConvention.Cdecl,
                CharSet = CharSet.Unicode, ExactSpelling = true)]
-        [MethodImpl(MethodImplOptions.ForwardRef)]
         private extern unsafe static CError.PTB_EError PTB_Preflight6(byte* doc, UInt64 idEng, UInt64 idProf, PTB_PRCDynParamCB cbDynParam, IntPtr cbDynParamUserData, PTB_FixupCB cbFixup, IntPtr cbFixupUserData, PTB_HitCB cbHit, IntPtr cbHitUserData, PTB_PreflightCB cbProgress, IntPtr cbProgressUserData, PTB_SaveCB cbSave, IntPtr cbSaveUserData, UInt32 flags, UInt32 hitsperpage, UInt32 hitsperdoc, UInt32 firstPage, UInt32 lastPage, UInt64* idResult, IntPtr reserved);
         /// <summary>
         /// The fullest overload, which the others call. It imports the profile into a new PRC engine,
@@ -382,7 +373,6 @@ namespace ValdeVo.PDFEngine
 
         [DllImport("pdfEngine.dll", EntryPoint = "PTB_PreflightMetaProfile", CallingConvention = CallingConvention.Cdecl,
                 CharSet = CharSet.Unicode, ExactSpelling = true)]
-        [MethodImpl(MethodImplOptions.ForwardRef)]
         private unsafe extern static CError.PTB_EError PTB_PreflightMetaProfile(byte* doc, UInt64 idEng, UInt64 idProf, PTB_PRCDynParamCB cbDynParam, IntPtr cbDynParamUserData, PTB_SequenceCB cbSequence, IntPtr cbSequenceUserData, PTB_FixupCB cbFixup, IntPtr cbFixupUserData, PTB_HitCB cbHit, IntPtr cbHitUserData, PTB_PreflightCB cbProgress, IntPtr cbProgressUserData, PTB_SequenceSaveCB cbSequenceSave, IntPtr cbSequenceSaveUserData, UInt32 flags, UInt32 firstPage, UInt32 lastPage, UInt64* idResult, IntPtr reserved);
 
         /// <summary>
@@ -413,7 +403,6 @@ namespace ValdeVo.PDFEngine
 
         [DllImport("pdfEngine.dll", EntryPoint = "PTB_ConvertPDFA8", CallingConvention = CallingConvention.Cdecl,
                CharSet = CharSet.Unicode, ExactSpelling = true)]
-        [MethodImpl(MethodImplOptions.ForwardRef)]
         private unsafe extern static CError.PTB_EError PTB_ConvertPDFA8(byte* doc, PTB_EPDFAVersion version, PTB_FixupCB cbFixup, IntPtr cbFixupUserData, PTB_HitCB cbHit, IntPtr cbHitUserData, PTB_PreflightCB cbProgress, IntPtr cbProgressUserData, PTB_SaveCB cbSave, IntPtr cbSaveUserData, UInt32 flags, byte* fontfolder, byte* fontcachefolder, byte* fontsubstitutionfile, byte* outputintentfile, byte* defaultprofile_gray, byte* defaultprofile_rgb, byte* defaultprofile_cmyk, byte* bookmarkfile, byte* xmpfile, UInt32 forceconv_resolution, [MarshalAs(UnmanagedType.U1)] bool topdf_print, UInt32 topdf_firstPage, UInt32 topdf_lastPage, UInt64 idEng, UInt64 idProf, UInt64* idResult, IntPtr reserved);
         /// <summary>
         /// The fullest overload, which the others call. A custom profile is imported into a PRC
@@ -496,42 +485,34 @@ namespace ValdeVo.PDFEngine
 
         [DllImport("pdfEngine.dll", EntryPoint = "PTB_PRCGetProfileData", CallingConvention = CallingConvention.Cdecl,
               CharSet = CharSet.Unicode, ExactSpelling = true)]
-        [MethodImpl(MethodImplOptions.ForwardRef)]
         private extern unsafe static CError.PTB_EError PTB_PRCGetProfileData(UInt64 idEng, UInt64 idProf, PTB_PRCEDataType edt, UInt32* intData, UInt64* idStr);
 
         [DllImport("pdfEngine.dll", EntryPoint = "PTB_PRCGetRuleData", CallingConvention = CallingConvention.Cdecl,
               CharSet = CharSet.Unicode, ExactSpelling = true)]
-        [MethodImpl(MethodImplOptions.ForwardRef)]
         private extern unsafe static CError.PTB_EError PTB_PRCGetRuleData(UInt64 idEng, UInt64 idRule, PTB_PRCEDataType edt, UInt32* intData, UInt64* idStr);
 
         [DllImport("pdfEngine.dll", EntryPoint = "PTB_PRCGetFixupData", CallingConvention = CallingConvention.Cdecl,
               CharSet = CharSet.Unicode, ExactSpelling = true)]
-        [MethodImpl(MethodImplOptions.ForwardRef)]
         private extern unsafe static CError.PTB_EError PTB_PRCGetFixupData(UInt64 idEng, UInt64 idFixup, PTB_PRCEDataType edt, UInt32* intData, UInt64* idStr);
 
         [DllImport("pdfEngine.dll", EntryPoint = "PTB_PRCGetActionData", CallingConvention = CallingConvention.Cdecl,
               CharSet = CharSet.Unicode, ExactSpelling = true)]
-        [MethodImpl(MethodImplOptions.ForwardRef)]
         private extern unsafe static CError.PTB_EError PTB_PRCGetActionData(UInt64 idEng, UInt64 idAction, PTB_PRCEDataType edt, UInt32* intData, UInt64* idStr);
 
         [DllImport("pdfEngine.dll", EntryPoint = "PTB_PRCEngineCreate", CallingConvention = CallingConvention.Cdecl,
               CharSet = CharSet.Unicode, ExactSpelling = true)]
-        [MethodImpl(MethodImplOptions.ForwardRef)]
         private extern unsafe static CError.PTB_EError PTB_PRCEngineCreate(UInt64* idEng);
 
         [DllImport("pdfEngine.dll", EntryPoint = "PTB_PRCEngineDispose", CallingConvention = CallingConvention.Cdecl,
               CharSet = CharSet.Unicode, ExactSpelling = true)]
-        [MethodImpl(MethodImplOptions.ForwardRef)]
         private extern static CError.PTB_EError PTB_PRCEngineDispose(UInt64 idEng);
 
         [DllImport("pdfEngine.dll", EntryPoint = "PTB_PRCEngineImportPackageFromFile2", CallingConvention = CallingConvention.Cdecl,
                CharSet = CharSet.Unicode, ExactSpelling = true)]
-        [MethodImpl(MethodImplOptions.ForwardRef)]
         private extern unsafe static CError.PTB_EError PTB_PRCEngineImportPackageFromFile2(UInt64 idEng, byte* file, [MarshalAs(UnmanagedType.U1)] bool ignoreHash, PTB_PRCCB cb, IntPtr userData);
 
         [DllImport("pdfEngine.dll", EntryPoint = "PTB_PRCEnumProfiles", CallingConvention = CallingConvention.Cdecl,
               CharSet = CharSet.Unicode, ExactSpelling = true)]
-        [MethodImpl(MethodImplOptions.ForwardRef)]
         private extern static CError.PTB_EError PTB_PRCEnumProfiles(UInt64 idEng, PTB_PRCEnumProfCallback cb, IntPtr userData);
         /// <summary>
         /// userDat must be an IntPtr produced from a GCHandle the caller allocated. The handle's
@@ -548,7 +529,6 @@ namespace ValdeVo.PDFEngine
 
         [DllImport("pdfEngine.dll", EntryPoint = "PTB_PRCEnumMetaProfiles", CallingConvention = CallingConvention.Cdecl,
               CharSet = CharSet.Unicode, ExactSpelling = true)]
-        [MethodImpl(MethodImplOptions.ForwardRef)]
         private extern static CError.PTB_EError PTB_PRCEnumMetaProfiles(UInt64 idEng, PTB_PRCEnumMPrfCallback cb, IntPtr userData);
         /// <summary>
         /// The handling matches the profile callback: each meta-profile id replaces the previous
@@ -562,7 +542,6 @@ namespace ValdeVo.PDFEngine
 
         [DllImport("pdfEngine.dll", EntryPoint = "PTB_PRCEngineMetaProfileEnumDynParams", CallingConvention = CallingConvention.Cdecl,
               CharSet = CharSet.Unicode, ExactSpelling = true)]
-        [MethodImpl(MethodImplOptions.ForwardRef)]
         private extern static CError.PTB_EError PTB_PRCEngineMetaProfileEnumDynParams(UInt64 idEng, UInt64 idMPrf, PTB_PRCDynParamCB cb, IntPtr userData);
 
         /// <summary>
