@@ -18,7 +18,7 @@ namespace ValdeVo.PDFEngine {
 	//			  and want to use a callback function instead of specifying the output folder.
 	[UnmanagedFunctionPointer(CallingConvention.Cdecl)] 
 	unsafe delegate void PTB_SplitLayersCB(
-	        System.UInt32 idFile,                                           // File name; you might need to convert this using CUnicode.StringGet() and/or CUnicode.PathGetFileName()
+	        System.UInt32 idFile,                                           // File name; you might need to convert this using CStrings.PTB_StringGet()
         	System.UInt32 idName,											// Name of the layer
 			PTB_ELayerType type,											// Either OCG or OCCD layer
 			System.Int32 page,												// Logical page number (0, 1, 2, 3, ...)
@@ -30,7 +30,7 @@ namespace ValdeVo.PDFEngine {
     /// this delegate sees them.
     /// </summary>
     public delegate void PTB_SplitLayersCB_Net(
-	        TStringID idPath,                                           // File name; you might need to convert this using CUnicode.StringGet() and/or CUnicode.PathGetFileName()
+	        TStringID idPath,                                           // File name; you might need to convert this using CStrings.PTB_StringGet()
         	TStringID idName,											// Name of the layer
 			PTB_ELayerType type,										// Either OCG or OCCD layer
 			System.Int32 page,											// Logical page number (0, 1, 2, 3, ...)
