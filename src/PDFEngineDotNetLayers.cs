@@ -75,15 +75,15 @@ namespace ValdeVo.PDFEngine {
         // This must be set before the native call, because the engine may invoke the wrapper
         // during it.
         _splitLayersCB=cbSplitLayers;
-        PTB_SplitLayersCB cb1=null;
+        PTB_SplitLayersCB cbs=null;
         // A null callback passes null through, leaving the engine to use destFolder for output.
-        if (cbSplitLayers!=null) cb1=PTB_SplitLayersCB_Wrapper;
+        if (cbSplitLayers!=null) cbs=PTB_SplitLayersCB_Wrapper;
 
         _progressCommonCB=cbProgress;
-        PTB_CommonCB cb2=null;
-        if (cbProgress!=null) cb2=PTB_CommonCB_Wrapper;
+        PTB_CommonCB cb=null;
+        if (cbProgress!=null) cb=PTB_CommonCB_Wrapper;
 
-		return PTB_SplitLayers(UTF8String.Alloc(src), singlePages, UTF8String.Alloc(destFolder), cb1, cbSplitLayersUserData, cb2, cbProgressUserData);
+		return PTB_SplitLayers(UTF8String.Alloc(src), singlePages, UTF8String.Alloc(destFolder), cbs, cbSplitLayersUserData, cb, cbProgressUserData);
 	}
 
     /// <summary>
@@ -92,9 +92,7 @@ namespace ValdeVo.PDFEngine {
     /// </summary>
     private static void PTB_SplitLayersCB_Wrapper(uint idFile, uint idName, PTB_ELayerType type, int page, System.IntPtr userData) {
         if (_splitLayersCB!=null) {
-            TStringID id1=new TStringID(idFile);
-            TStringID id2=new TStringID(idName);
-            _splitLayersCB(id1, id2, type, page, userData);
+            _splitLayersCB(new TStringID(idFile), new TStringID(idName), type, page, userData);
         }
     }
     }

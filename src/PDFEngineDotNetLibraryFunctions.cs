@@ -140,10 +140,10 @@ namespace ValdeVo.PDFEngine {
         PTB_LanguageCB_Net cbLang, System.IntPtr userData) {
         // Stored before enumeration starts so the wrapper can reach it during the call.
         _langCB=cbLang;
-        PTB_LanguageCB cb1=null;
+        PTB_LanguageCB cb=null;
         // Null stays null, so the engine gets no callback.
-        if (cbLang!=null) cb1=PTB_LanguageCB_Wrapper;
-	    return PTB_LanguageEnum(cb1, userData);
+        if (cbLang!=null) cb=PTB_LanguageCB_Wrapper;
+	    return PTB_LanguageEnum(cb, userData);
 	}
 
 	public static unsafe CError.PTB_EError PTB_LibSetPath(
@@ -171,8 +171,7 @@ namespace ValdeVo.PDFEngine {
     {
         // If no managed callback is stored, this returns true.
         if (_langCB!=null) {
-            var id=new TStringID(idLang);
-            return _langCB(id, userData);
+            return _langCB(new TStringID(idLang), userData);
         }
         return true;
     }
